@@ -1,0 +1,10 @@
+namespace TelraVik
+{
+    public class TagSizeSettings
+    {
+        /// <summary>
+        /// Text size applied to tags.
+        /// </summary>
+        public double TextSize { get; set; }
+    }
+}
