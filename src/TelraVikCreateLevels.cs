@@ -293,11 +293,11 @@ namespace TelraVik
             return (true, gi.Number(), Result.Success);
         }
 
-        private (bool Success, LevelInfo [] Data, Result Result) GetLevelHeights(int numLevels)
+        private (bool Success, TelraVikLevel[] Data, Result Result) GetLevelHeights(int numLevels)
         {
             // Each storey asks for two numbers in turn. A cancel at any prompt discards every
             // value entered so far and aborts the whole command.
-            LevelInfo[] levels = new LevelInfo[numLevels];
+            TelraVikLevel[] levels = new TelraVikLevel[numLevels];
 
             for (int currentLevelIndex = 0; currentLevelIndex < numLevels; currentLevelIndex++)
             {
@@ -326,19 +326,14 @@ namespace TelraVik
                     return (false, null, Result.Cancel);
                 }
 
-                // Create level info using object initializer
-                levels[currentLevelIndex] = new LevelInfo
-                {
-                    LevelHeight = gnLevel.Number(),
-                    CeilingHeight = gnCeiling.Number(),
-                    Name = levelName
-                };
+                // Create the level from the entered heights
+                levels[currentLevelIndex] = new TelraVikLevel(levelName, gnLevel.Number(), gnCeiling.Number());
             }
 
             return (true, levels, Result.Success);
         }
 
-        private List<TelraVikLevel> CreateLevelAndCeilingLines(RhinoDoc doc, LevelInfo [] levels, double levelLength,
+        private List<TelraVikLevel> CreateLevelAndCeilingLines(RhinoDoc doc, TelraVikLevel[] levels, double levelLength,
             double startX, double startY, Rhino.DocObjects.Linetype lineType)
        {
             // Get the parent levels layer that was already created by SetupLayerStructure
@@ -650,7 +645,7 @@ namespace TelraVik
             };
         }
         
-        private Guid CreateLevelLabel(RhinoDoc doc, LevelInfo level, Point3d position, string labelType, double height)
+        private Guid CreateLevelLabel(RhinoDoc doc, TelraVikLevel level, Point3d position, string labelType, double height)
         {
             // Create text label showing the height
             string labelText = $"{level.Name}_{labelType}: {height:F2}m";

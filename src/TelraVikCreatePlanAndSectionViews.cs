@@ -102,7 +102,7 @@ namespace TelraVik
                 // and saved, just without a clip.
                 if (clippingPlane != null)
                 {
-                    clippingPlane.AddClipViewport(viewAfterConfig.ActiveViewport, addUiElements: true);
+                    clippingPlane.AddClipViewport(viewAfterConfig.ActiveViewport, true);
                     RhinoApp.WriteLine($"Activated section clipping plane for '{sectionName}'");
                 }
             }
@@ -511,7 +511,7 @@ namespace TelraVik
             DeactivateAllClippingPlanes(doc, activeView!.ActiveViewport);
 
             // Activate the current clipping plane by adding the viewport to its ClipViewportIds
-            clippingPlaneObject.AddClipViewport(activeView!.ActiveViewport, addUiElements: true);
+            clippingPlaneObject.AddClipViewport(activeView!.ActiveViewport, true);
             RhinoApp.WriteLine($"Activated new clipping plane for {level.Name} {levelType}");
 
             // Add clipping plane to level group

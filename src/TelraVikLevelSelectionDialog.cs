@@ -2,7 +2,6 @@ using Eto.Forms;
 using Rhino;
 using Rhino.UI;
 using TelraVik.Services;
-using TelraVik.Constants;
 
 namespace TelraVik
 {

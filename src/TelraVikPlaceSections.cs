@@ -336,7 +336,7 @@ namespace TelraVik
         }
 
         /// <summary>
-        /// Looks up "sections::&lt;name&gt;" and "sections::&lt;name&gt;::clipping" by full path
+        /// Looks up "telraVik::sections::&lt;name&gt;" and its "::clipping" sublayer by full path
         /// and reuses either one if it exists, so re-running with a name whose section line was
         /// deleted keeps the old layers and their colours.
         /// </summary>
@@ -345,7 +345,7 @@ namespace TelraVik
             var parentLayer = GetOrCreateSectionParentLayer(doc);
 
             // Create immediate section layer in blue
-            string sectionLayerPath = $"sections::{sectionName}";
+            string sectionLayerPath = $"{parentLayer.FullPath}::{sectionName}";
             var sectionLayerIndex = doc.Layers.FindByFullPath(sectionLayerPath, RhinoMath.UnsetIntIndex);
             Layer sectionLayer;
             if (sectionLayerIndex >= 0)
@@ -557,7 +557,7 @@ namespace TelraVik
                     var activeView = doc.Views.ActiveView;
                     if (activeView is not null)
                     {
-                        clippingObj.AddClipViewport(activeView.ActiveViewport, draw3d: true);
+                        clippingObj.AddClipViewport(activeView.ActiveViewport, true);
                     }
                 }
 

@@ -3,7 +3,6 @@ using Rhino.UI;
 using Rhino.Commands;
  
 using Rhino.DocObjects;
-using Rhino.UI.Forms;
 using Rhino.Geometry;
 using TelraVik.Services;
 using TelraVik.Models;

@@ -7,7 +7,6 @@ using Rhino;
 using System;
 using TelraVik.Models;
 using Rhino.Display;
-using Rhino.UI.Controls;
 
 namespace TelraVik
 {

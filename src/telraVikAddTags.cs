@@ -10,7 +10,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.Display;
-using TelraVik.Interfaces;
 using TelraVik.Models;
 using TelraVik.Services;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using TelraVik.UI;
 
 namespace TelraVik.Services
 {
@@ -217,8 +216,9 @@ namespace TelraVik.Services
                 {
                     var translation = Transform.Translation(0, 0, deltaZ);
                     // Passing true deletes the original, so the plane is replaced rather than
-                    // copied.
-                    doc.Objects.Transform(clippingPlane, translation, true);
+                    // copied; the metadata goes on the replacement that now holds the id.
+                    var movedId = doc.Objects.Transform(clippingPlane, translation, true);
+                    clippingPlane = doc.Objects.FindId(movedId) as ClippingPlaneObject;
                 }
 
                 // Metadata is refreshed last so it matches the committed depth and position.
