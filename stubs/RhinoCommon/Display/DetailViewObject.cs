@@ -43,9 +43,13 @@ namespace Rhino.Geometry
                 return false;
             }
             var halfHeight = (Max.Y - Min.Y) / 2 * RhinoMath.UnitScale(doc.PageUnitSystem, pageUnits);
-            Viewport.SetParallelHalfHeight(halfHeight * modelLength / pageLength * RhinoMath.UnitScale(modelUnits, doc.ModelUnitSystem));
+            Viewport.HalfHeight = halfHeight * modelLength / pageLength * RhinoMath.UnitScale(modelUnits, doc.ModelUnitSystem);
             return true;
         }
+
+        /// <summary>A length on the page over the model length it shows at the target (both in metres): 0.01 at 1:100.</summary>
+        public double PageToModelRatio =>
+            (Max.Y - Min.Y) * RhinoMath.UnitScale(doc.PageUnitSystem, UnitSystem.Meters) / (2 * Viewport.HalfHeight * RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters));
     }
 }
 

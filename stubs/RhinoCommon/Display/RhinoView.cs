@@ -39,12 +39,12 @@ namespace Rhino.Display
         private Guid activeDetailId;
 
         internal RhinoPageView(RhinoDoc doc, string pageName, double pageWidth, double pageHeight)
-            : base(doc, NewViewport(doc, pageName, pageWidth, pageHeight, DisplayModeDescription.FindByName("Wireframe")))
+            : base(doc, NewViewport(doc, pageName, pageWidth, pageHeight))
         {
             PageWidth = pageWidth;
             PageHeight = pageHeight;
             MainViewport.SetToPlanView(new Point3d(pageWidth / 2, pageHeight / 2, 0), Vector3d.XAxis, Vector3d.YAxis, false);
-            MainViewport.SetParallelHalfHeight(pageHeight / 2);
+            MainViewport.HalfHeight = pageHeight / 2;
         }
 
         /// <summary>The page's name, which is its main viewport's name.</summary>
@@ -74,7 +74,7 @@ namespace Rhino.Display
             {
                 return null;
             }
-            var viewport = NewViewport(Document, title, max.X - min.X, max.Y - min.Y, DisplayModeDescription.FindByName("Wireframe"));
+            var viewport = NewViewport(Document, title, max.X - min.X, max.Y - min.Y);
             if (initialProjection == DefinedViewportProjection.Top)
             {
                 viewport.SetToPlanView(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, false);
@@ -126,11 +126,11 @@ namespace Rhino.Display
             return (DetailViewObject)Document.Objects.FindId(Document.Objects.AddRhinoObject(new DetailViewObject(geometry), attributes));
         }
 
-        /// <summary>A viewport over width × height page units at 96 pixels an inch.</summary>
-        private static RhinoViewport NewViewport(RhinoDoc doc, string name, double width, double height, DisplayModeDescription mode)
+        /// <summary>A wireframe viewport over width × height page units at 96 pixels an inch.</summary>
+        private static RhinoViewport NewViewport(RhinoDoc doc, string name, double width, double height)
         {
             var pixelsPerUnit = 96 * RhinoMath.UnitScale(doc.PageUnitSystem, UnitSystem.Inches);
-            return new RhinoViewport(doc, name, (int)Math.Round(width * pixelsPerUnit), (int)Math.Round(height * pixelsPerUnit), width / height, mode);
+            return new RhinoViewport(doc, name, (int)Math.Round(width * pixelsPerUnit), (int)Math.Round(height * pixelsPerUnit), width / height, DisplayModeDescription.FindByName("Wireframe"));
         }
     }
 }

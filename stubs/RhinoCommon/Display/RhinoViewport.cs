@@ -215,8 +215,12 @@ namespace Rhino.Display
             return new Point2d(Bounds.Left + (fx + 1) / 2 * Bounds.Width, Bounds.Top + (1 - fy) / 2 * Bounds.Height);
         }
 
-        /// <summary>Sets a parallel frustum of that half height at the target (model units).</summary>
-        internal void SetParallelHalfHeight(double halfHeight) => cam.HalfHeight = halfHeight;
+        /// <summary>Half the height the view shows at the target (model units); setting it sizes a parallel view.</summary>
+        internal double HalfHeight
+        {
+            get => cam.Parallel ? cam.HalfHeight : TargetDistance * 12 / cam.Lens;
+            set => cam.HalfHeight = value;
+        }
 
         /// <summary>Takes over another viewport's camera and projection.</summary>
         internal void CopyCameraFrom(RhinoViewport other) => cam = other.cam;

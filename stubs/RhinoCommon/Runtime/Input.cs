@@ -324,13 +324,12 @@ namespace Rhino.Input.Custom
 
         public GetResult Get() => Read(token =>
         {
-            var parts = token.Split(',');
-            var xyz = new double[3];
-            if (parts.Length < 2 || parts.Length > 3 || parts.Where((p, i) => !TryNumber(p, out xyz[i])).Any())
+            var xyz = token.Split(',').Select(part => TryNumber(part, out double value) ? value : double.NaN).ToArray();
+            if (xyz.Length < 2 || xyz.Length > 3 || xyz.Any(double.IsNaN))
             {
                 return Refuse(token, "not a point (x,y or x,y,z)");
             }
-            point = new Point3d(xyz[0], xyz[1], xyz[2]);
+            point = new Point3d(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0);
             return GetResult.Point;
         });
 
