@@ -67,7 +67,7 @@ namespace Rhino.Geometry.Intersect
                 var onLine = line.From + d * (Vector3d.Multiply(d, onCurve - line.From) / c);
                 if (onCurve.DistanceTo(onLine) <= tolerance && (events.Count == 0 || events[^1].PointA.DistanceTo(onCurve) > tolerance))
                 {
-                    events.Add(new IntersectionEvent { PointA = onCurve, PointB = onLine });
+                    events.Add(new IntersectionEvent { PointA = onCurve });
                 }
             }
             return new CurveIntersections(events);
@@ -83,11 +83,10 @@ namespace Rhino.Geometry.Intersect
         }
     }
 
-    /// <summary>One intersection: PointA on the first curve, PointB on the second.</summary>
+    /// <summary>One intersection; PointA is on the curve.</summary>
     public class IntersectionEvent
     {
         public Point3d PointA { get; internal set; }
-        public Point3d PointB { get; internal set; }
     }
 }
 

@@ -75,8 +75,6 @@ namespace Rhino.Geometry
             }
         }
 
-        public static Transform Identity => Affine((r, c) => r == c ? 1 : 0, Point3d.Origin, Point3d.Origin);
-
         public static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
 
         public static Transform Translation(double dx, double dy, double dz) => Affine((r, c) => r == c ? 1 : 0, Point3d.Origin, new Point3d(dx, dy, dz));

@@ -26,8 +26,6 @@ namespace Rhino.Geometry
         public static Point3d operator +(Point3d point, Vector3d vector) => new Point3d(point.X + vector.X, point.Y + vector.Y, point.Z + vector.Z);
         public static Point3d operator -(Point3d point, Vector3d vector) => point + -vector;
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-
-        public override string ToString() => FormattableString.Invariant($"{X + 0},{Y + 0},{Z + 0}"); // + 0 prints -0 as 0
     }
 
     /// <summary>A point on a plane (page or screen coordinates).</summary>
@@ -104,11 +102,10 @@ namespace Rhino.Geometry
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => a + -b;
-        public static Vector3d operator -(Vector3d v) => new Vector3d(-v.X, -v.Y, -v.Z);
+        /// <summary>The reversed vector (0 - x, so that zero components stay 0 rather than -0).</summary>
+        public static Vector3d operator -(Vector3d v) => new Vector3d(0 - v.X, 0 - v.Y, 0 - v.Z);
         public static Vector3d operator *(Vector3d v, double t) => new Vector3d(v.X * t, v.Y * t, v.Z * t);
         public static Vector3d operator *(double t, Vector3d v) => v * t;
         public static Vector3d operator /(Vector3d v, double t) => v * (1 / t);
-
-        public override string ToString() => FormattableString.Invariant($"{X + 0},{Y + 0},{Z + 0}"); // + 0 prints -0 as 0
     }
 }
