@@ -47,9 +47,10 @@ namespace TelraVik
 
             var lineExtents = GetLevelLineLength(doc);
 
-            // A failed or cancelled selection never stops the command. GetLevelLineLength turns
-            // any selection result, Cancel included, into the document-bounds fallback.
-            var (levelLength, (startX, startY)) = lineExtents;
+            // A cancelled selection stops the command before anything is added; any other
+            // selection result falls back to the document bounds inside GetLevelLineLength.
+            if (lineExtents == null) return Result.Cancel;
+            var (levelLength, (startX, startY)) = lineExtents.Value;
 
             // Get or create linetype for level lines
             var lineType = GetLinetype(doc);
@@ -111,10 +112,11 @@ namespace TelraVik
             }
         }
 
-        private static (double levelLength, (double startX, double startY)) GetLevelLineLength(RhinoDoc doc)
+        private static (double levelLength, (double startX, double startY))? GetLevelLineLength(RhinoDoc doc)
         {
             // Try to get element selection first
             var selectionResult = GetElementSelection(doc);
+            if (selectionResult.Result == Result.Cancel) return null;
 
             // If no selection or selection failed, use document bounding box
             if (!selectionResult.Success || selectionResult.SelectedObjects == null ||
