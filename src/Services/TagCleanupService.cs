@@ -87,8 +87,8 @@ namespace TelraVik.Services
                         bestPosition.Position, bestPosition.IsAligned, tagsLayer);
 
                     // Update spatial index and collections for collision detection
-                    placedRTree.Insert(bestPosition.BoundingBox.Center, placedBoxes.Count);
-                    // The R-tree stores each box's centre under its index in placedBoxes.
+                    placedRTree.Insert(bestPosition.BoundingBox, placedBoxes.Count);
+                    // The R-tree stores each box under its index in placedBoxes.
                     // Inserting before Add keeps that index equal to the box's position in the
                     // list, and overlap checks rely on that match.
                     placedBoxes.Add(bestPosition.BoundingBox);

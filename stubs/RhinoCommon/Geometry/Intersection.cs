@@ -97,9 +97,9 @@ namespace Rhino.Geometry
     {
         private readonly List<(BoundingBox Box, int Id)> _elements = new List<(BoundingBox, int)>();
 
-        public bool Insert(Point3d point, int elementId)
+        public bool Insert(BoundingBox box, int elementId)
         {
-            _elements.Add((new BoundingBox(point, point), elementId));
+            _elements.Add((box, elementId));
             return true;
         }
 
