@@ -1,6 +1,5 @@
-// Stand-in for the Rhino host (RhinoCommon), written for TelraVik: view capture settings and FilePdf, a blank-page PDF writer.
+// Stand-in for the Rhino host (RhinoCommon), written for TelraVik: view capture settings and FilePdf, blank pages written through PDFsharp.
 using System.Drawing;
-using System.Text;
 using Rhino.Display;
 
 namespace Rhino.Display
@@ -48,29 +47,17 @@ namespace Rhino.FileIO
             return pages.Count - 1;
         }
 
-        /// <summary>Writes the pages as a PDF 1.4 file: catalog, page tree, one empty content stream shared by the pages.</summary>
+        /// <summary>Writes the pages, each blank, through PDFsharp.</summary>
         public void Write(string filename)
         {
-            var objects = new List<string>
+            using var pdf = new PdfSharp.Pdf.PdfDocument();
+            foreach (var (width, height) in pages)
             {
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                $"<< /Type /Pages /Kids [{string.Join(" ", pages.Select((_, i) => $"{i + 4} 0 R"))}] /Count {pages.Count} >>",
-                "<< /Length 0 >>\nstream\n\nendstream",
-            };
-            objects.AddRange(pages.Select(p => FormattableString.Invariant(
-                $"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {p.Width:0.###} {p.Height:0.###}] /Resources << >> /Contents 3 0 R >>")));
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            for (int i = 0; i < objects.Count; i++)
-            {
-                offsets.Add(pdf.Length);
-                pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+                var page = pdf.AddPage();
+                page.Width = PdfSharp.Drawing.XUnit.FromPoint(width);
+                page.Height = PdfSharp.Drawing.XUnit.FromPoint(height);
             }
-            var xref = pdf.Length;
-            pdf.Append($"xref\n0 {objects.Count + 1}\n0000000000 65535 f \n");
-            offsets.ForEach(o => pdf.Append($"{o:D10} 00000 n \n"));
-            pdf.Append($"trailer\n<< /Size {objects.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-            File.WriteAllText(filename, pdf.ToString(), Encoding.ASCII);
+            pdf.Save(filename);
         }
     }
 }
