@@ -214,6 +214,9 @@ namespace TelraVik.Services
                     Space = ActiveSpace.PageSpace,
                     Name = $"Legend_{layoutName}_{detailName}"
                 };
+                attributes.SetUserString("LayoutName", layoutName);
+                attributes.SetUserString("DetailName", detailName);
+                attributes.SetUserString("IsLegend", "true");
                 
                 // Add to document
                 var textId = doc.Objects.AddText(textEntity, attributes);

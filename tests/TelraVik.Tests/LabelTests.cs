@@ -136,6 +136,11 @@ namespace TelraVik.Tests
             var legend = Assert.Single(Texts(host, "Legend_"));
             Assert.Equal(TagsLayer, LayerOf(host, legend));
             Assert.Equal("C01:    Column, Steel\n\nW02:    Wall, Concrete", legend.TextGeometry.PlainText);
+            Assert.Equal("true", legend.Attributes.GetUserString("IsLegend"));
+
+            // Run again and overwritten, the legend of this detail is found by its metadata and replaced.
+            Assert.Contains("Removed 1 existing legend(s) for this detail.", host.Run("_TelraVikAddTags Detail Yes _Enter"));
+            Assert.NotEqual(legend.Id, Assert.Single(Texts(host, "Legend_")).Id);
         }
 
         [Fact]
