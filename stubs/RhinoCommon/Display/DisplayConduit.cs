@@ -18,15 +18,17 @@ namespace Rhino.Display
         }
     }
 
+    /// <summary>What a conduit's drawing call gets; never made here (see <see cref="DisplayConduit"/>).</summary>
     public class DrawEventArgs : EventArgs
     {
         internal DrawEventArgs()
         {
         }
 
-        public DisplayPipeline Display { get; } = new DisplayPipeline();
+        public DisplayPipeline Display { get; }
     }
 
+    /// <summary>What a conduit's bounding-box call gets; never made here.</summary>
     public class CalculateBoundingBoxEventArgs : DrawEventArgs
     {
         public void IncludeBoundingBox(BoundingBox box)
@@ -37,7 +39,7 @@ namespace Rhino.Display
     /// <summary>Drawing calls; they draw nothing.</summary>
     public class DisplayPipeline
     {
-        internal DisplayPipeline()
+        private DisplayPipeline()
         {
         }
 

@@ -7,11 +7,11 @@ namespace Rhino.Display
     /// <summary>How a view is captured: its page, the media size in pixels and the resolution.</summary>
     public class ViewCaptureSettings
     {
+        /// <summary>How colours are printed; nothing is drawn, so it is only kept.</summary>
         public enum ColorMode
         {
             DisplayColor,
-            PrintColor,
-            BlackAndWhite
+            PrintColor
         }
 
         public ViewCaptureSettings(RhinoPageView sourcePageView, Size mediaSize, int dpi)

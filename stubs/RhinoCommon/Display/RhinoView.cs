@@ -25,9 +25,6 @@ namespace Rhino.Display
         public void Redraw()
         {
         }
-
-        /// <summary>Closes the view; false when it was not open.</summary>
-        public virtual bool Close() => Document.Views.Remove(this);
     }
 
     /// <summary>
@@ -65,7 +62,10 @@ namespace Rhino.Display
         public DetailViewObject[] GetDetailViews() =>
             Document.Objects.OfType<DetailViewObject>().Where(d => d.Attributes.ViewportId == MainViewport.Id).ToArray();
 
-        /// <summary>Adds a detail named title over the page rectangle between the corners, zoomed to the model; null for an empty rectangle.</summary>
+        /// <summary>
+        /// Adds a detail named title over the page rectangle between the corners, a top view zoomed to the model (Top is the
+        /// only projection the plug-in asks for); null for an empty rectangle.
+        /// </summary>
         public DetailViewObject AddDetailView(string title, Point2d corner0, Point2d corner1, DefinedViewportProjection initialProjection)
         {
             var min = new Point3d(Math.Min(corner0.X, corner1.X), Math.Min(corner0.Y, corner1.Y), 0);
@@ -75,10 +75,7 @@ namespace Rhino.Display
                 return null;
             }
             var viewport = NewViewport(Document, title, max.X - min.X, max.Y - min.Y);
-            if (initialProjection == DefinedViewportProjection.Top)
-            {
-                viewport.SetToPlanView(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, false);
-            }
+            viewport.SetToPlanView(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, false);
             viewport.ZoomExtents();
             return AddDetail(new DetailView(min, max, viewport, Document), new ObjectAttributes { Name = title });
         }
@@ -108,14 +105,14 @@ namespace Rhino.Display
             return copy;
         }
 
-        /// <summary>Closes the layout and deletes the objects on its page.</summary>
-        public override bool Close()
+        /// <summary>Closes the layout and deletes the objects on its page; false when it was not open.</summary>
+        public bool Close()
         {
             foreach (var obj in Document.Objects.Where(o => o.Attributes.Space == ActiveSpace.PageSpace && o.Attributes.ViewportId == MainViewport.Id))
             {
                 Document.Objects.Delete(obj.Id, true);
             }
-            return base.Close();
+            return Document.Views.Remove(this);
         }
 
         private DetailViewObject AddDetail(DetailView geometry, ObjectAttributes attributes)

@@ -8,9 +8,7 @@ namespace Rhino.Display
     /// <summary>Projections a new detail can start with.</summary>
     public enum DefinedViewportProjection
     {
-        None,
-        Top,
-        Perspective
+        Top = 1
     }
 
     /// <summary>A display mode; only Rhino's stock modes exist.</summary>
@@ -27,7 +25,6 @@ namespace Rhino.Display
         }
 
         public string EnglishName { get; }
-        public Guid Id { get; } = Guid.NewGuid();
 
         /// <summary>The stock mode of that English name (any case), or null.</summary>
         public static DisplayModeDescription FindByName(string englishName) =>
@@ -116,10 +113,7 @@ namespace Rhino.Display
         /// <summary>Parallel projection framing what the view showed at the target.</summary>
         public bool ChangeToParallelProjection(bool symmetricFrustum)
         {
-            if (!cam.Parallel)
-            {
-                cam.HalfHeight = TargetDistance * 12 / cam.Lens;
-            }
+            cam.HalfHeight = HalfHeight;
             cam.Parallel = true;
             cam.Reflected = false;
             return true;
@@ -146,7 +140,7 @@ namespace Rhino.Display
             {
                 return false;
             }
-            var halfHeight = cam.Parallel ? cam.HalfHeight : TargetDistance * 12 / cam.Lens;
+            var halfHeight = HalfHeight;
             cam.Parallel = false;
             cam.Reflected = false;
             cam.Lens = lensLength;
@@ -197,7 +191,8 @@ namespace Rhino.Display
         public bool ZoomExtents()
         {
             var box = BoundingBox.Empty;
-            foreach (var obj in doc.Objects.Where(o => !o.IsHidden && o.Attributes.Space != ActiveSpace.PageSpace))
+            foreach (var obj in doc.Objects.Where(o => !o.IsHidden && o.Attributes.Space != ActiveSpace.PageSpace
+                && doc.Layers.FindIndex(o.Attributes.LayerIndex)?.IsVisible != false))
             {
                 box.Union(obj.Geometry.GetBoundingBox(true));
             }

@@ -15,12 +15,14 @@ namespace Rhino.DocObjects
         AnyObject = 0xFFFFFFFF
     }
 
+    /// <summary>Where an object's colour comes from.</summary>
     public enum ObjectColorSource
     {
         ColorFromLayer = 0,
         ColorFromObject = 1
     }
 
+    /// <summary>Where an object's linetype comes from.</summary>
     public enum ObjectLinetypeSource
     {
         LinetypeFromLayer = 0,
@@ -30,11 +32,11 @@ namespace Rhino.DocObjects
     /// <summary>Whether an object lives in the model or on a layout page.</summary>
     public enum ActiveSpace
     {
-        None = 0,
         ModelSpace = 1,
         PageSpace = 2
     }
 
+    /// <summary>Whether an object is hidden or locked.</summary>
     public enum ObjectMode
     {
         Normal = 0,
@@ -42,6 +44,7 @@ namespace Rhino.DocObjects
         Locked = 2
     }
 
+    /// <summary>Where text lines up horizontally with its plane's origin.</summary>
     public enum TextHorizontalAlignment
     {
         Left = 0,

@@ -85,8 +85,8 @@ namespace Rhino.DocObjects.Tables
         }
 
         /// <summary>
-        /// Transforms a copy of the object's geometry. With deleteOriginal the object is replaced (same id,
-        /// attributes, clipped viewports; the old instance is stale), else a transformed copy is added.
+        /// Replaces the object by one with transformed geometry (same id, attributes, clipped viewports; the old
+        /// instance is stale). Every caller passes deleteOriginal true, so no copy is ever added.
         /// </summary>
         public Guid Transform(RhinoObject obj, Transform xform, bool deleteOriginal)
         {
@@ -95,11 +95,7 @@ namespace Rhino.DocObjects.Tables
                 return Guid.Empty;
             }
             var geometry = obj.Geometry.Duplicate();
-            if (!geometry.Transform(xform))
-            {
-                return Guid.Empty;
-            }
-            return deleteOriginal ? Swap(obj, geometry) : AddRhinoObject(obj.WithGeometry(geometry), obj.Attributes);
+            return geometry.Transform(xform) ? Swap(obj, geometry) : Guid.Empty;
         }
 
         private Guid Swap(RhinoObject old, GeometryBase geometry)

@@ -9,7 +9,6 @@ namespace Rhino
         private RhinoDoc()
         {
             Objects = new ObjectTable(this);
-            Layers = new LayerTable();
             Groups = new GroupTable(this);
         }
 
@@ -24,14 +23,14 @@ namespace Rhino
         }
 
         public ObjectTable Objects { get; }
-        public LayerTable Layers { get; }
+        public LayerTable Layers { get; } = new LayerTable();
         public LinetypeTable Linetypes { get; } = new LinetypeTable();
         public DimStyleTable DimStyles { get; } = new DimStyleTable();
         public GroupTable Groups { get; }
         public StringTable Strings { get; } = new StringTable();
-        public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Meters;
-        public UnitSystem PageUnitSystem { get; set; } = UnitSystem.Meters;
-        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public UnitSystem ModelUnitSystem { get; } = UnitSystem.Meters;
+        public UnitSystem PageUnitSystem { get; } = UnitSystem.Meters;
+        public double ModelAbsoluteTolerance { get; } = 0.001;
     }
 }
 

@@ -78,6 +78,7 @@ namespace Rhino.DocObjects
         }
     }
 
+    /// <summary>A curve in the document.</summary>
     public class CurveObject : RhinoObject
     {
         internal CurveObject(Curve curve) : base(curve)
@@ -85,6 +86,7 @@ namespace Rhino.DocObjects
         }
     }
 
+    /// <summary>A brep in the document.</summary>
     public class BrepObject : RhinoObject
     {
         internal BrepObject(Brep brep) : base(brep)
@@ -92,6 +94,7 @@ namespace Rhino.DocObjects
         }
     }
 
+    /// <summary>A text entity in the document.</summary>
     public class TextObject : RhinoObject
     {
         internal TextObject(TextEntity text) : base(text)
@@ -101,6 +104,7 @@ namespace Rhino.DocObjects
         public TextEntity TextGeometry => (TextEntity)Geometry;
     }
 
+    /// <summary>A text dot in the document.</summary>
     public class TextDotObject : RhinoObject
     {
         internal TextDotObject(TextDot dot) : base(dot)

@@ -148,13 +148,11 @@ namespace Rhino.Geometry
         }
     }
 
-    /// <summary>A polygon mesh of triangles and quads.</summary>
+    /// <summary>A polygon mesh of triangles and quads; no job makes one, the plug-in only checks for it.</summary>
     public class Mesh : GeometryBase
     {
         public List<Point3d> Vertices { get; private set; } = new List<Point3d>();
-        public List<MeshFace> Faces { get; private set; } = new List<MeshFace>();
-
-        public override GeometryBase Duplicate() => new Mesh { Vertices = Vertices.ToList(), Faces = Faces.ToList() };
+        public List<MeshFace> Faces { get; } = new List<MeshFace>();
 
         public override bool Transform(Transform xform)
         {
@@ -168,14 +166,6 @@ namespace Rhino.Geometry
     /// <summary>A mesh face by vertex indices; a triangle repeats C as D.</summary>
     public struct MeshFace
     {
-        public MeshFace(int a, int b, int c, int d)
-        {
-            A = a;
-            B = b;
-            C = c;
-            D = d;
-        }
-
         public int A { get; }
         public int B { get; }
         public int C { get; }

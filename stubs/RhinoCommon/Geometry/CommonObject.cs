@@ -9,8 +9,6 @@ namespace Rhino.Runtime
     /// <summary>Base of the geometry classes.</summary>
     public abstract class CommonObject
     {
-        public virtual bool IsValid => true;
-
         /// <summary>
         /// Reads an object from opennurbs JSON with Rhino3dm. A curve comes back as a PolylineCurve
         /// through its polyline vertices (sampled at 64 segments when it is not a polyline) over

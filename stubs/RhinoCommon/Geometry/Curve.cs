@@ -29,7 +29,7 @@ namespace Rhino.Geometry
         public Interval Domain { get; set; }
         public Point3d PointAtStart => Points[0];
         public Point3d PointAtEnd => Points[^1];
-        public override bool IsValid => Points.Length > 1 && Points.All(p => p.IsValid);
+        public bool IsValid => Points.Length > 1 && Points.All(p => p.IsValid);
 
         public Point3d PointAt(double t)
         {

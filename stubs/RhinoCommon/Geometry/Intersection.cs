@@ -7,13 +7,12 @@ namespace Rhino.Geometry.Intersect
     public static class Intersection
     {
         /// <summary>
-        /// Follows the ray through up to maxReflections hits on breps (meshes as breps), reflecting
-        /// at each face; returns the hit points in order, empty when nothing is hit.
+        /// Follows the ray through up to maxReflections hits on the breps, reflecting at each face; returns
+        /// the hit points in order, empty when nothing is hit.
         /// </summary>
         public static Point3d[] RayShoot(Ray3d ray, IEnumerable<GeometryBase> geometry, int maxReflections)
         {
-            var faces = geometry.Select(g => g as Brep ?? (g is Mesh mesh ? Brep.CreateFromMesh(mesh, false) : null))
-                .Where(b => b != null).SelectMany(b => b.Loops).ToList();
+            var faces = geometry.OfType<Brep>().SelectMany(b => b.Loops).ToList();
             var hits = new List<Point3d>();
             var (position, direction) = (ray.Position, ray.Direction);
             while (hits.Count < maxReflections)

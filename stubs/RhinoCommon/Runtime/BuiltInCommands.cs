@@ -31,9 +31,9 @@ namespace Rhino.Runtime
             Register(new BuiltInCommands("Box", Box));
             Register(new BuiltInCommands("Move", Move));
             Register(new BuiltInCommands("SetUserText", SetUserText));
-            Register(new BuiltInCommands("SelAll", doc => Select(doc, doc.Objects.Where(o => IsSelectable(doc, o)))));
+            Register(new BuiltInCommands("SelAll", doc => Select(doc.Objects.Where(o => IsSelectable(doc, o)))));
             Register(new BuiltInCommands("SelNone", doc => doc.Objects.UnselectAll() > 0 ? Result.Success : Result.Nothing));
-            Register(new BuiltInCommands("SelLast", doc => Select(doc, doc.Objects.TakeLast(1))));
+            Register(new BuiltInCommands("SelLast", doc => Select(doc.Objects.TakeLast(1))));
             Register(new BuiltInCommands("NamedView", NamedView));
             Register(new BuiltInCommands("ImportLayout", ImportLayout));
         }
@@ -151,11 +151,11 @@ namespace Rhino.Runtime
                 return Result.Failure;
             }
             var millimetres = RhinoMath.UnitScale(UnitSystem.Millimeters, doc.PageUnitSystem);
-            doc.Views.ActiveView = doc.Views.AddPageView(Path.GetFileNameWithoutExtension(file), 420 * millimetres, 297 * millimetres);
+            doc.Views.AddPageView(Path.GetFileNameWithoutExtension(file), 420 * millimetres, 297 * millimetres);
             return Result.Success;
         }
 
-        private static Result Select(RhinoDoc doc, IEnumerable<RhinoObject> objects)
+        private static Result Select(IEnumerable<RhinoObject> objects)
         {
             int count = objects.Count(o => o.Select(true) > 0);
             return count > 0 ? Result.Success : Result.Nothing;

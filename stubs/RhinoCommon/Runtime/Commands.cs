@@ -13,8 +13,7 @@ namespace Rhino.Commands
     /// <summary>How a command was started.</summary>
     public enum RunMode
     {
-        Interactive = 0,
-        Scripted = 1
+        Interactive = 0
     }
 
     /// <summary>A command, run from the command line by its English name.</summary>

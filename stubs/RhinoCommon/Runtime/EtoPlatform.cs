@@ -1,6 +1,5 @@
 // Stand-in for the Rhino host (RhinoCommon), written for TelraVik: the Eto platform (one property-bag handler for every widget) and modal dialogs driven by macro tokens.
 using DefaultValueAttribute = System.ComponentModel.DefaultValueAttribute;
-using System.Globalization;
 using System.Reflection;
 using Eto;
 using Eto.Drawing;
@@ -92,7 +91,7 @@ namespace Rhino.UI
                     dropDown.SelectedIndex = index;
                     return true;
                 case NumericStepper stepper:
-                    if (!double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+                    if (!RhinoApp.TryNumber(token, out double value))
                     {
                         return false;
                     }

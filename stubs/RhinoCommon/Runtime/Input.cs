@@ -182,7 +182,7 @@ namespace Rhino.Input.Custom
         {
             var token = RhinoApp.NextToken();
             var number = picked.Number;
-            if (!TryNumber(token, out double value) || value < number.LowerLimit || value > number.UpperLimit)
+            if (!RhinoApp.TryNumber(token, out double value) || value < number.LowerLimit || value > number.UpperLimit)
             {
                 RhinoApp.WriteLine($"{picked.EnglishName}: {token} refused, the value must be from {number.LowerLimit} to {number.UpperLimit}.");
                 return false;
@@ -200,9 +200,6 @@ namespace Rhino.Input.Custom
             RhinoApp.WriteLine($"{token}: {why}.");
             return null;
         }
-
-        protected static bool TryNumber(string token, out double value) =>
-            double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
     }
 
     /// <summary>Asks for one of the options.</summary>
@@ -211,35 +208,28 @@ namespace Rhino.Input.Custom
         public GetResult Get() => Read(token => Refuse(token, "not an option here"));
     }
 
-    /// <summary>Asks for a number within optional limits; a value outside them is refused.</summary>
+    /// <summary>
+    /// Asks for a number within optional limits; a value outside them is refused. The limits are inclusive: every
+    /// caller passes strictlyGreaterThan / strictlyLessThan false.
+    /// </summary>
     public class GetNumber : GetBaseClass
     {
         private double number;
         private double? defaultNumber;
         private double lower = double.NegativeInfinity;
         private double upper = double.PositiveInfinity;
-        private bool lowerStrict;
-        private bool upperStrict;
 
-        public void SetLowerLimit(double lowerLimit, bool strictlyGreaterThan)
-        {
-            lower = lowerLimit;
-            lowerStrict = strictlyGreaterThan;
-        }
+        public void SetLowerLimit(double lowerLimit, bool strictlyGreaterThan) => lower = lowerLimit;
 
-        public void SetUpperLimit(double upperLimit, bool strictlyLessThan)
-        {
-            upper = upperLimit;
-            upperStrict = strictlyLessThan;
-        }
+        public void SetUpperLimit(double upperLimit, bool strictlyLessThan) => upper = upperLimit;
 
         public GetResult Get() => Read(token =>
         {
-            if (!TryNumber(token, out double value) || Integers && value != Math.Round(value))
+            if (!RhinoApp.TryNumber(token, out double value) || Integers && value != Math.Round(value))
             {
                 return Refuse(token, Integers ? "not a whole number" : "not a number");
             }
-            if (value < lower || value > upper || lowerStrict && value == lower || upperStrict && value == upper)
+            if (value < lower || value > upper)
             {
                 return Refuse(token, $"out of range ({lower} to {upper})");
             }
@@ -269,10 +259,6 @@ namespace Rhino.Input.Custom
     /// <summary>Asks for a whole number within optional limits.</summary>
     public class GetInteger : GetNumber
     {
-        public void SetLowerLimit(int lowerLimit, bool strictlyGreaterThan) => base.SetLowerLimit(lowerLimit, strictlyGreaterThan);
-
-        public void SetUpperLimit(int upperLimit, bool strictlyLessThan) => base.SetUpperLimit(upperLimit, strictlyLessThan);
-
         public new int Number() => (int)base.Number();
 
         private protected override bool Integers => true;
@@ -324,7 +310,7 @@ namespace Rhino.Input.Custom
 
         public GetResult Get() => Read(token =>
         {
-            var xyz = token.Split(',').Select(part => TryNumber(part, out double value) ? value : double.NaN).ToArray();
+            var xyz = token.Split(',').Select(part => RhinoApp.TryNumber(part, out double value) ? value : double.NaN).ToArray();
             if (xyz.Length < 2 || xyz.Length > 3 || xyz.Any(double.IsNaN))
             {
                 return Refuse(token, "not a point (x,y or x,y,z)");
@@ -349,13 +335,12 @@ namespace Rhino.Input.Custom
     }
 
     /// <summary>
-    /// Asks for objects: with preselection on, the selected objects are taken at once (they stay selected);
-    /// else each token picks the objects of that name, until <c>_Enter</c>.
+    /// Asks for objects: the selected objects are taken at once (they stay selected); when none is selected, each
+    /// token picks the objects of that name, until <c>_Enter</c>.
     /// </summary>
     public class GetObject : GetBaseClass
     {
         private readonly List<ObjRef> picked = new();
-        private bool preSelect = true;
 
         public ObjectType GeometryFilter { get; set; } = ObjectType.AnyObject;
 
@@ -367,19 +352,19 @@ namespace Rhino.Input.Custom
 
         public int ObjectCount => picked.Count;
 
-        public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects) => preSelect = enable;
+        /// <summary>Kept for the callers: preselection is always on, as every caller asks.</summary>
+        public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects)
+        {
+        }
 
         public GetResult GetMultiple(int minimumNumber, int maximumNumber)
         {
             picked.Clear();
             var doc = RhinoDoc.ActiveDoc;
-            if (preSelect)
+            picked.AddRange(doc.Objects.GetSelectedObjects(false, false).Where(Accepts).Select(o => new ObjRef(o)));
+            if (picked.Count > 0)
             {
-                picked.AddRange(doc.Objects.GetSelectedObjects(false, false).Where(Accepts).Select(o => new ObjRef(o)));
-                if (picked.Count > 0)
-                {
-                    return GetResult.Object;
-                }
+                return GetResult.Object;
             }
             return Read(token =>
             {

@@ -53,10 +53,7 @@ namespace Rhino.Runtime
             Panels.Clear();
             RhinoApp.Reset();
             BuiltInCommands.Register();
-            var doc = RhinoDoc.CreateHeadless(null);
-            doc.ModelUnitSystem = UnitSystem.Meters;
-            doc.PageUnitSystem = UnitSystem.Meters;
-            return doc;
+            return RhinoDoc.CreateHeadless(null);
         }
 
         /// <summary>Loads the plug-in in the assembly file at this path (see <see cref="LoadPlugIn(Assembly)"/>).</summary>

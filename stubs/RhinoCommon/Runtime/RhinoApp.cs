@@ -1,4 +1,5 @@
 // Stand-in for the Rhino host (RhinoCommon), written for TelraVik: the command line (RhinoApp: output, macros and their tokens, Idle).
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Rhino.Commands;
 
@@ -98,6 +99,10 @@ namespace Rhino
 
         /// <summary>True when the token is the given keyword, such as <c>_Enter</c> or <c>_Cancel</c> (any case).</summary>
         internal static bool IsKeyword(string token, string keyword) => string.Equals(token, keyword, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>Reads a token as a number, with a decimal point whatever the culture.</summary>
+        internal static bool TryNumber(string token, out double value) =>
+            double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
         /// <summary>Forgets pending tokens and Idle handlers (a new host session).</summary>
         internal static void Reset()

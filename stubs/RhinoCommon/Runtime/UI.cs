@@ -3,11 +3,10 @@ using Rhino.PlugIns;
 
 namespace Rhino.UI
 {
-    /// <summary>Whether a panel has one instance per document or one for the application.</summary>
+    /// <summary>How many instances a panel has: one per document (the only kind the plug-in registers).</summary>
     public enum PanelType
     {
-        PerDoc = 0,
-        System = 1
+        PerDoc = 0
     }
 
     /// <summary>Why a panel was shown or hidden.</summary>
