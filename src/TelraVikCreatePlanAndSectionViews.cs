@@ -310,7 +310,7 @@ namespace TelraVik
             // When no levels are found, this stops before any view or clipping plane is touched.
             if (allLevels.Count == 0)
             {
-                RhinoApp.WriteLine("No valid TelraVik levels found. Please run TelraVikSetLevels first.");
+                RhinoApp.WriteLine("No valid TelraVik levels found. Please run telraVikCreatelevels first.");
                 return (false, null, Result.Failure);
             }
 

@@ -223,7 +223,7 @@ namespace TelraVik
         private void RemoveExistingDetailTags(RhinoDoc doc, Layer tagsLayer)
         {
             var tagsToDelete = new List<Guid>();
-            var objectEnumerator = doc.Objects.GetObjectList(ObjectType.Annotation);
+            var objectEnumerator = doc.Objects.GetObjectList(ObjectType.Annotation | ObjectType.Curve);
             
             foreach (var obj in objectEnumerator)
             {
@@ -274,7 +274,8 @@ namespace TelraVik
                 if (getResult == GetResult.Nothing)
                 {
                     taggedObjects = doc.Objects.Where(obj => 
-                        obj?.Attributes != null && HasUserText(obj, "TagCode")).ToList();
+                        obj?.Attributes != null && HasUserText(obj, "TagCode")
+                        && !HasUserText(obj, "SourceObjectId") && !HasUserText(obj, "IsTagTail")).ToList();
                     
                     if (taggedObjects.Count == 0)
                     {

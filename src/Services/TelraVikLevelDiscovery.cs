@@ -32,7 +32,7 @@ namespace TelraVik.Services
             // stored; the method returns the empty list without touching layers.
             if (string.IsNullOrEmpty(storedLevelsData))
             {
-                RhinoApp.WriteLine("No stored TelraVik levels found. Please run TelraVikSetLevels first.");
+                RhinoApp.WriteLine("No stored TelraVik levels found. Please run telraVikCreatelevels first.");
                 return levels;
             }
 

@@ -15,7 +15,9 @@ namespace TelraVik.Services
         /// <summary>
         /// An object counts as visible when its centroid lies inside the viewport's view and the
         /// first of the given objects struck by the ray from the camera towards that centroid is
-        /// the object itself. Only the given objects are tested as blockers.
+        /// the object itself. A parallel view looks along the camera direction from every point,
+        /// so there the ray starts on the camera's plane straight back from the centroid. Only the
+        /// given objects are tested as blockers.
         /// </summary>
         /// <returns>Visibility by object id, one entry per object</returns>
         public static Dictionary<Guid, bool> PerformOptimizedVisibilityAnalysis(RhinoDoc doc, List<RhinoObject> objects,
@@ -24,6 +26,8 @@ namespace TelraVik.Services
             var results = new Dictionary<Guid, bool>();
             var bounds = detailViewport.Bounds;
             var camera = detailViewport.CameraLocation;
+            var direction = detailViewport.CameraDirection;
+            direction.Unitize();
 
             foreach (var obj in objects)
             {
@@ -43,8 +47,11 @@ namespace TelraVik.Services
 
                 // The object's own first hit stands in for its distance; one that the ray does not
                 // strike, such as a curve, is placed at its centroid.
-                var ray = new Ray3d(camera, centroid - camera);
-                double ownDistance = FirstHitDistance(ray, obj, doc) ?? camera.DistanceTo(centroid);
+                var start = detailViewport.IsParallelProjection
+                    ? centroid - direction * Vector3d.Multiply(centroid - camera, direction)
+                    : camera;
+                var ray = new Ray3d(start, centroid - start);
+                double ownDistance = FirstHitDistance(ray, obj, doc) ?? start.DistanceTo(centroid);
                 bool visible = true;
                 foreach (var other in objects)
                 {

@@ -106,7 +106,8 @@ namespace TelraVik.Tests
         public void AddTagsLabelsTheObjectsTheDetailShowsInsideItAndAddsALegend()
         {
             using var host = new TelraVikHost();
-            host.Run(Model("_TelraVikCreateTags _Enter No No", "_TelraVikAddTags Detail _Enter"));
+            // Enter takes the tagged model objects, not their text tags.
+            Assert.Contains("Auto-selected 5 objects with TagCode.", host.Run(Model("_TelraVikCreateTags _Enter No Yes 0.2", "_TelraVikAddTags Detail _Enter")));
 
             var boxes = Boxes(host);
             var frame = BoxOf(host.Doc.Objects.Single(o => o.Name == "Detail"));
@@ -138,8 +139,11 @@ namespace TelraVik.Tests
             Assert.Equal("C01:    Column, Steel\n\nW02:    Wall, Concrete", legend.TextGeometry.PlainText);
             Assert.Equal("true", legend.Attributes.GetUserString("IsLegend"));
 
-            // Run again and overwritten, the legend of this detail is found by its metadata and replaced.
-            Assert.Contains("Removed 1 existing legend(s) for this detail.", host.Run("_TelraVikAddTags Detail Yes _Enter"));
+            // Run again and overwritten, the legend of this detail is found by its metadata and replaced,
+            // and the first run's labels are not labelled.
+            var again = host.Run("_TelraVikAddTags Detail Yes _Enter");
+            Assert.Contains("Removed 1 existing legend(s) for this detail.", again);
+            Assert.Contains("Auto-selected 5 objects with TagCode.", again);
             Assert.NotEqual(legend.Id, Assert.Single(Texts(host, "Legend_")).Id);
         }
 
@@ -147,16 +151,19 @@ namespace TelraVik.Tests
         public void AddTagsSkipsAnObjectHiddenBehindAnotherAndFollowsTheLongestEdge()
         {
             using var host = new TelraVikHost();
-            // A slab above both columns, and a wall running along Y.
+            // A slab above both columns, a wall running along Y, and a low foundation beside it that
+            // the plan detail, a parallel view, shows.
             host.Run(Model(Element("3,1,3.5 6,3.5,3.8", "Slab", "Concrete").Concat(Element("10,0,0 10.3,4,3", "Wall", "Concrete"))
+                .Concat(Element("12,2,0 12.4,2.4,0.2", "Foundation", "Concrete"))
                 .Concat(new[] { "_TelraVikCreateTags _Enter No No", "_TelraVikAddTags Detail _Enter" }).ToArray()));
 
             var labels = Texts(host, "PageTag_");
-            Assert.Equal(new[] { "S02", "W03", "W03", "W03" }, labels.Select(l => l.TextGeometry.PlainText).OrderBy(c => c));
+            Assert.Equal(new[] { "F02", "S03", "W04", "W04", "W04" }, labels.Select(l => l.TextGeometry.PlainText).OrderBy(c => c));
             var along = labels.Single(l => l.Attributes.GetUserString("IsAligned") == "True");
-            Assert.Equal(Boxes(host).Last().Id.ToString(), along.Attributes.GetUserString("SourceObjectId"));
+            Assert.Equal(Boxes(host)[^2].Id.ToString(), along.Attributes.GetUserString("SourceObjectId"));
             Assert.Equal(1, Math.Abs(along.TextGeometry.Plane.XAxis.Y), 9);
-            Assert.Equal("S02:    Slab, Concrete\n\nW03:    Wall, Concrete", Assert.Single(Texts(host, "Legend_")).TextGeometry.PlainText);
+            Assert.Equal("F02:    Foundation, Concrete\n\nS03:    Slab, Concrete\n\nW04:    Wall, Concrete",
+                Assert.Single(Texts(host, "Legend_")).TextGeometry.PlainText);
         }
 
         [Fact]
@@ -183,6 +190,10 @@ namespace TelraVik.Tests
             Assert.Equal("true", tail.Attributes.GetUserString("IsTagTail"));
             Assert.True(((Curve)tail.Geometry).PointAtStart.DistanceTo(anchors[1]) < 1e-12, "the tail starts at the anchor");
             Assert.Equal(0.003, ((Curve)tail.Geometry).PointAtEnd.DistanceTo(columns[1]), 9);
+
+            // Labelled and cleaned up again, the old tails go with the labels they belonged to.
+            host.Run("_TelraVikAddTags Detail Yes _Enter", "_TelraVikTagCleanup Detail Start");
+            Assert.Single(host.Doc.Objects, o => o.Name == "TagTail_C01");
         }
 
         [Fact]

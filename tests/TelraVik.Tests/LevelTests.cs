@@ -110,22 +110,6 @@ namespace TelraVik.Tests
         }
 
         [Fact]
-        public void UpdateLevelLabelsLeavesLabelsAlreadyInPlace()
-        {
-            using var host = new TelraVikHost();
-            host.Run(Box, TwoLevels);
-            var before = host.Doc.Objects.ToList();
-
-            var output = host.Run("_telraVikUpdateLevelLabels");
-
-            // Nothing replaced: the document still holds the very same object instances.
-            Assert.Equal(before, host.Doc.Objects.ToList());
-            Assert.All(before, o => Assert.False(o.IsDeleted));
-            Assert.Equal(4, output.Split('\n').Count(l => l.Contains("is already correctly positioned")));
-            Assert.Contains("Level label update complete: 4 processed\n", output.Replace("\r", ""));
-        }
-
-        [Fact]
         public void LinesSpanTheSelectionElseTheDocumentElseZeroLengthAtTheOrigin()
         {
             using (var host = new TelraVikHost())

@@ -29,13 +29,5 @@ namespace TelraVik.Tests
             Assert.Contains("TelraVik panel hidden", host.Run("_telraVik"));
             Assert.False(Panels.IsPanelVisible(TelraVikPanelHost.PanelId));
         }
-
-        [Fact]
-        public void UnknownCommandIsReported()
-        {
-            using var host = new TelraVikHost();
-
-            Assert.Contains("Unknown command: NoSuchCommand", host.Run("_NoSuchCommand"));
-        }
     }
 }

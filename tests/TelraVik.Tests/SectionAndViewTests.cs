@@ -179,7 +179,7 @@ namespace TelraVik.Tests
             using var host = new TelraVikHost();
             host.Run("_Box 0,0,0 20,10,0 6");
 
-            Assert.Contains("No valid TelraVik levels found. Please run TelraVikSetLevels first.", host.Run(FloorPlan));
+            Assert.Contains("No valid TelraVik levels found. Please run telraVikCreatelevels first.", host.Run(FloorPlan));
             Assert.Empty(host.Doc.Objects.OfType<ClippingPlaneObject>());
         }
 
