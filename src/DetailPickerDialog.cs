@@ -39,7 +39,7 @@ namespace TelraVik
                 {
                     // Substring(0, 8) takes the first eight hex characters of the GUID's string
                     // form.
-                    string name = detail.Attributes?.Name ?? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}";
+                    string name = string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}" : detail.Attributes.Name;
                     list.Add(name);
                 }
             }
@@ -49,7 +49,7 @@ namespace TelraVik
                 {
                     foreach (var detail in layout.GetDetailViews())
                     {
-                        string name = detail.Attributes?.Name ?? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}";
+                        string name = string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}" : detail.Attributes.Name;
                         string layoutName = layout.PageName ?? "Unknown Layout";
                         // The layout prefix tells apart details that share a name across layouts.
                         list.Add($"{layoutName} - {name}");

@@ -598,7 +598,7 @@ namespace TelraVik
             // Store level information in document user text
             // Format: Name:LevelHeight:CeilingHeight
             doc.Strings.SetString("TelraVikLevels", string.Join(";", levels.Select(l => 
-                $"{l.Name}:{l.LevelHeight}:{l.CeilingHeight}")));
+                FormattableString.Invariant($"{l.Name}:{l.LevelHeight}:{l.CeilingHeight}"))));
         }
         
         private void SetupLayerStructure(RhinoDoc doc)

@@ -244,6 +244,8 @@ namespace TelraVik
                 // Show text size dialog
                 var dialog = new TagSizeDialog(0.1);
                 List<Guid> createdTags = new List<Guid>();
+                // Kept so that a cancel can bring back the tags a preview deleted.
+                var replacedTags = existingTextTags.Select(id => doc.Objects.FindId(id)).ToList();
 
                 // Apply tags when SettingsApplied
                 dialog.SettingsApplied += (_, settings) =>
@@ -255,6 +257,9 @@ namespace TelraVik
 
                 if (finalSettings == null)
                 {
+                    // A cancel after a preview removes the preview tags and restores the replaced ones.
+                    createdTags.ForEach(id => doc.Objects.Delete(id, true));
+                    replacedTags.Where(tag => tag != null && tag.IsDeleted).ToList().ForEach(tag => doc.Objects.Undelete(tag));
                     return Result.Cancel;
                 }
 

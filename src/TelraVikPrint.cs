@@ -39,7 +39,7 @@ namespace TelraVik
             // overlay; for black/white it is the result.
             string finalPath = savePath;
 
-            // 4) First PDF (normal display)
+            // 4) First PDF (black/white)
             if (!PrintLayoutToPdf(doc, layout, finalPath, blackAndWhite: true))
             {
                 RhinoApp.WriteLine("Failed to produce first PDF.");
@@ -53,8 +53,7 @@ namespace TelraVik
             var tempDetails = tempLayout.GetDetailViews();
             if (tempDetails.Length == 0)
             {
-                // The temporary layout is not closed on this path, so it stays open in the
-                // document.
+                tempLayout.Close();
                 return Result.Failure;
             }
 
@@ -176,8 +175,8 @@ namespace TelraVik
                 double pageWidth = layout.PageWidth;
                 double pageHeight = layout.PageHeight;
 
-                // Convert page size from model units → inches
-                Rhino.UnitSystem currentUnit = doc.ModelUnitSystem;
+                // Convert page size from page units → inches
+                Rhino.UnitSystem currentUnit = doc.PageUnitSystem;
                 // Example: a page of 420 × 297 in millimetres gives 16.54 × 11.69 inches, or 4960
                 // × 3507 pixels at 300 DPI.
                 double pageWidthInches = Rhino.RhinoMath.UnitScale(currentUnit, Rhino.UnitSystem.Inches) * pageWidth;
@@ -194,7 +193,7 @@ namespace TelraVik
                 var capture = new ViewCaptureSettings(layout, sizePx, dpi);
                 // Vector output keeps lines sharp, which the overlay depends on.
                 capture.RasterMode = false;
-                capture.OutputColor = ViewCaptureSettings.ColorMode.PrintColor;
+                capture.OutputColor = blackAndWhite ? ViewCaptureSettings.ColorMode.BlackAndWhite : ViewCaptureSettings.ColorMode.PrintColor;
 
                 pdfFile.AddPage(capture);
 

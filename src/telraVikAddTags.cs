@@ -527,11 +527,10 @@ namespace TelraVik
                     if (useRotatedText)
                     {
                         var pageAlignVector = textPlane.XAxis;
-                        // Vectors are stored as comma-separated components with six decimals. They
-                        // are written with the current culture, so a comma decimal separator would
-                        // make the text ambiguous.
-                        tagAttributes.SetUserString("PageAlignmentVector", $"{pageAlignVector.X:F6},{pageAlignVector.Y:F6},{pageAlignVector.Z:F6}");
-                        tagAttributes.SetUserString("ModelAlignmentVector", $"{longestEdgeAlignment.X:F6},{longestEdgeAlignment.Y:F6},{longestEdgeAlignment.Z:F6}");
+                        // Vectors are stored as comma-separated components with six decimals,
+                        // written with the invariant culture so the commas stay unambiguous.
+                        tagAttributes.SetUserString("PageAlignmentVector", FormattableString.Invariant($"{pageAlignVector.X:F6},{pageAlignVector.Y:F6},{pageAlignVector.Z:F6}"));
+                        tagAttributes.SetUserString("ModelAlignmentVector", FormattableString.Invariant($"{longestEdgeAlignment.X:F6},{longestEdgeAlignment.Y:F6},{longestEdgeAlignment.Z:F6}"));
                     }
                     
                     // Add text object - ALWAYS add to page space, never to model space

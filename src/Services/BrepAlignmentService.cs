@@ -317,7 +317,7 @@ namespace TelraVik.Services
             {
                 // For simple meshes, try to create a brep
                 // This is a simplified conversion - more complex meshes might need additional processing
-                return Brep.CreateFromMesh(mesh, manageMesh: false);
+                return Brep.CreateFromMesh(mesh, trimmedTriangles: false);
             }
 
             // For other geometry types (Curves, Points), return null

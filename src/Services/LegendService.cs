@@ -49,7 +49,7 @@ namespace TelraVik.Services
                 var legendText = FormatLegendTextWithTabsAndSpacing(legendEntries);
 
                 // 3. Create text entity in page space
-                var legendTextId = CreateLegendTextEntity(doc, legendText, tagsLayer, layoutName, detailName);
+                var legendTextId = CreateLegendTextEntity(doc, legendText, pageView, tagsLayer, layoutName, detailName);
 
                 if (legendTextId != Guid.Empty)
                 {
@@ -186,6 +186,7 @@ namespace TelraVik.Services
         /// </summary>
         private static Guid CreateLegendTextEntity(RhinoDoc doc, 
             string legendText, 
+            RhinoPageView pageView,
             Layer tagsLayer,
             string layoutName, 
             string detailName)
@@ -212,6 +213,7 @@ namespace TelraVik.Services
                     ColorSource = ObjectColorSource.ColorFromObject,
                     ObjectColor = System.Drawing.Color.Black,
                     Space = ActiveSpace.PageSpace,
+                    ViewportId = pageView.MainViewport.Id,
                     Name = $"Legend_{layoutName}_{detailName}"
                 };
                 attributes.SetUserString("LayoutName", layoutName);

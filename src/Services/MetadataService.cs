@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Rhino;
 using Rhino.DocObjects;
@@ -62,9 +63,9 @@ namespace TelraVik.Services
 
             lineObj.Attributes.SetUserString(KEY_LEVEL_NAME, levelName);
             lineObj.Attributes.SetUserString(KEY_LEVEL_TYPE, levelType);
-            // "F6" formats with the current culture, so a comma decimal separator can be written
-            // and later fail to parse under another culture.
-            lineObj.Attributes.SetUserString(KEY_LEVEL_HEIGHT, height.ToString("F6"));
+            // Numbers are written and read with the invariant culture, so a document reads the
+            // same under any locale.
+            lineObj.Attributes.SetUserString(KEY_LEVEL_HEIGHT, height.ToString("F6", CultureInfo.InvariantCulture));
             // CommitChanges writes the changed attributes back to the document object.
             lineObj.CommitChanges();
         }
@@ -89,7 +90,7 @@ namespace TelraVik.Services
             string heightStr = obj.Attributes.GetUserString(KEY_LEVEL_HEIGHT);
             // A missing or unparsable height leaves Height at 0, so zero cannot be told apart from
             // absent.
-            double.TryParse(heightStr, out double height);
+            double.TryParse(heightStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double height);
 
             return new LevelLineMetadata
             {
@@ -111,7 +112,8 @@ namespace TelraVik.Services
             // level.
             foreach (var obj in doc.Objects)
             {
-                if (GetLevelLineMetadata(obj) != null)
+                // Plan and RCP clipping planes carry the level keys too; they are not level lines.
+                if (!(obj is ClippingPlaneObject) && GetLevelLineMetadata(obj) != null)
                 {
                     levelLines.Add(obj);
                 }
@@ -146,8 +148,8 @@ namespace TelraVik.Services
             cpo.Attributes.SetUserString(KEY_LEVEL_TYPE, levelType);
             cpo.Attributes.SetUserString(KEY_VIEW_TYPE, isRcp ? "RCP" : "FloorPlan");
             cpo.Attributes.SetUserString(KEY_NAMED_VIEW, namedViewName);
-            cpo.Attributes.SetUserString(KEY_CUT_DISTANCE, cutDistance.ToString("F6"));
-            cpo.Attributes.SetUserString(KEY_VIEW_DEPTH, viewDepth.ToString("F6"));
+            cpo.Attributes.SetUserString(KEY_CUT_DISTANCE, cutDistance.ToString("F6", CultureInfo.InvariantCulture));
+            cpo.Attributes.SetUserString(KEY_VIEW_DEPTH, viewDepth.ToString("F6", CultureInfo.InvariantCulture));
             cpo.CommitChanges();
         }
 
@@ -170,8 +172,8 @@ namespace TelraVik.Services
             string viewDepthStr = cpo.Attributes.GetUserString(KEY_VIEW_DEPTH);
 
             // Missing or unparsable distances become 0 rather than causing a null result.
-            double.TryParse(cutDistanceStr, out double cutDistance);
-            double.TryParse(viewDepthStr, out double viewDepth);
+            double.TryParse(cutDistanceStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double cutDistance);
+            double.TryParse(viewDepthStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double viewDepth);
 
             return new ClippingPlaneMetadata
             {
@@ -194,8 +196,8 @@ namespace TelraVik.Services
                 return;
 
             // Level name, type and named view are kept; only the two distances are rewritten.
-            cpo.Attributes.SetUserString(KEY_CUT_DISTANCE, newCutDistance.ToString("F6"));
-            cpo.Attributes.SetUserString(KEY_VIEW_DEPTH, newViewDepth.ToString("F6"));
+            cpo.Attributes.SetUserString(KEY_CUT_DISTANCE, newCutDistance.ToString("F6", CultureInfo.InvariantCulture));
+            cpo.Attributes.SetUserString(KEY_VIEW_DEPTH, newViewDepth.ToString("F6", CultureInfo.InvariantCulture));
             cpo.CommitChanges();
         }
 
@@ -287,7 +289,7 @@ namespace TelraVik.Services
                 return;
 
             cpo.Attributes.SetUserString(KEY_SECTION_NAME, sectionName);
-            cpo.Attributes.SetUserString(KEY_SECTION_DEPTH, viewDepth.ToString("F6"));
+            cpo.Attributes.SetUserString(KEY_SECTION_DEPTH, viewDepth.ToString("F6", CultureInfo.InvariantCulture));
             cpo.Attributes.SetUserString(KEY_SECTION_INFINITE, isInfinite.ToString());
             cpo.Attributes.SetUserString(KEY_SECTION_FLIPPED, isFlipped.ToString());
             cpo.CommitChanges();
@@ -335,7 +337,7 @@ namespace TelraVik.Services
 
             // Missing depth reads as 0 and missing infinite flag as false, so an untagged value
             // looks like a finite, zero-depth section.
-            double.TryParse(viewDepthStr, out double viewDepth);
+            double.TryParse(viewDepthStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double viewDepth);
             bool.TryParse(infiniteStr, out bool isInfinite);
             bool.TryParse(flippedStr, out bool isFlipped);
 

@@ -138,7 +138,7 @@ namespace TelraVik.Services
         public static string CreateSectionLabel(string sectionName, bool isFlipped = false)
         {
             // Add arrow symbol based on direction
-            var arrowSymbol = isFlipped ? "?" : "?"; // Up or down arrow in Unicode
+            var arrowSymbol = isFlipped ? "\u2191" : "\u2193"; // Up or down arrow in Unicode
             return $"{sectionName} {arrowSymbol}";
         }
     }

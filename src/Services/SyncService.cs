@@ -681,7 +681,7 @@ namespace TelraVik.Services
             var levels = TelraVikLevelDiscovery.FindAllLevels(doc);
             // Stored as "Name:LevelHeight:CeilingHeight" entries joined by ';', e.g.
             // "FF:0:3;RF:6:9".
-            var storedData = string.Join(";", levels.Select(l => $"{l.Name}:{l.LevelHeight}:{l.CeilingHeight}"));
+            var storedData = string.Join(";", levels.Select(l => FormattableString.Invariant($"{l.Name}:{l.LevelHeight}:{l.CeilingHeight}")));
             doc.Strings.SetString("TelraVikLevels", storedData);
         }
 

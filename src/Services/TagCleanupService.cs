@@ -22,7 +22,7 @@ namespace TelraVik.Services
         public static CleanupResult PerformCleanupWithRTree(RhinoDoc doc, List<List<LabelItem>> rows, TagCleanupOptions options)
         {
             var result = new CleanupResult();
-            var placedRTree = new RTree();
+            using var placedRTree = new RTree();
             var placedBoxes = new List<BoundingBox>();
 
             // Used only for progress reporting. If every row is empty this is zero, and the loop
@@ -71,11 +71,15 @@ namespace TelraVik.Services
                     }
                     else
                     {
-                        result.MovedCount++;
+                        // The best spot may be where the tag already stands; it is then unchanged.
+                        if (bestPosition.Position.DistanceTo(item.CurrentPos) > RhinoMath.ZeroTolerance)
+                            result.MovedCount++;
+                        else
+                            result.UnchangedCount++;
 
-                        // A moved tag counts as aligned when its Y is within MinSpacing of the
-                        // row's mean Y. For example, with rowY 10 and MinSpacing 0.5, Y 10.4
-                        // counts and Y 10.6 does not.
+                        // A tag on a free spot counts as aligned when its Y is within MinSpacing
+                        // of the row's mean Y. For example, with rowY 10 and MinSpacing 0.5, Y
+                        // 10.4 counts and Y 10.6 does not.
                         if (Math.Abs(bestPosition.Position.Y - rowY) <= options.MinSpacing)
                         {
                             result.AlignedCount++;

@@ -131,9 +131,8 @@ namespace TelraVik.Services
             var options = new List<DetailOption>();
             foreach (var detail in detailViews)
             {
-                // The ?? operator falls through only on null, so an empty name is kept as is.
-                // GetDetailName instead skips empty strings, so the two names can differ.
-                string name = detail.Attributes?.Name ??
+                // An empty name falls through to the descriptive title, as in the picker's list.
+                string name = !string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.Attributes.Name :
                               detail.DescriptiveTitle ??
                               "Detail " + detail.Id.ToString().Substring(0, 8);
 

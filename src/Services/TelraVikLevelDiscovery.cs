@@ -4,6 +4,7 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace TelraVik.Services
 {
@@ -44,15 +45,13 @@ namespace TelraVik.Services
             foreach (string item in levelDataItems)
             {
                 string[] parts = item.Split(':');
-                // Entries with fewer than three fields are ignored silently; extra fields beyond
-                // the third are ignored too.
-                if (parts.Length >= 3)
+                // Entries with fewer than three fields, or with a height that is not an invariant
+                // number, are ignored silently; extra fields beyond the third are ignored too.
+                if (parts.Length >= 3 &&
+                    double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double height) &&
+                    double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double ceilingHeight))
                 {
                     string levelName = parts[0];
-                    // double.Parse uses the current culture and throws on malformed text, so one
-                    // bad height aborts discovery of every level rather than skipping that entry.
-                    double height = double.Parse(parts[1]);
-                    double ceilingHeight = double.Parse(parts[2]);
 
                     // Reconstruct level structure
                     var level = CreateLevelWithLayers(doc, levelName, height, ceilingHeight);

@@ -88,6 +88,15 @@ namespace TelraVik.Tests
             Assert.Equal("Column, Timber", box.Attributes.GetUserString("Legend description"));
             var newTag = Assert.Single(Texts(host, "Tag_"));
             Assert.Equal((false, 0.3), (newTag.Id == oldTag, newTag.TextGeometry.TextHeight));
+
+            // Cancelled after a preview, the dialog leaves the tags as they were.
+            Rhino.Runtime.Host.DialogHook = dialog =>
+            {
+                dialog.Children.OfType<Eto.Forms.Button>().Single(b => b.Text == "Apply").PerformClick();
+                dialog.AbortButton.PerformClick();
+            };
+            host.Run("_TelraVikCreateTags _Enter Yes No Yes");
+            Assert.Equal(newTag.Id, Assert.Single(Texts(host, "Tag_")).Id);
         }
 
         [Fact]
@@ -138,6 +147,7 @@ namespace TelraVik.Tests
             Assert.Equal(TagsLayer, LayerOf(host, legend));
             Assert.Equal("C01:    Column, Steel\n\nW02:    Wall, Concrete", legend.TextGeometry.PlainText);
             Assert.Equal("true", legend.Attributes.GetUserString("IsLegend"));
+            Assert.Equal(host.Doc.Views.GetPageViews().Single().MainViewport.Id, legend.Attributes.ViewportId);
 
             // Run again and overwritten, the legend of this detail is found by its metadata and replaced,
             // and the first run's labels are not labelled.
@@ -155,7 +165,12 @@ namespace TelraVik.Tests
             // the plan detail, a parallel view, shows.
             host.Run(Model(Element("3,1,3.5 6,3.5,3.8", "Slab", "Concrete").Concat(Element("10,0,0 10.3,4,3", "Wall", "Concrete"))
                 .Concat(Element("12,2,0 12.4,2.4,0.2", "Foundation", "Concrete"))
-                .Concat(new[] { "_TelraVikCreateTags _Enter No No", "_TelraVikAddTags Detail _Enter" }).ToArray()));
+                .Concat(new[] { "_TelraVikCreateTags _Enter No No" }).ToArray()));
+            // A detail without a name, which Rhino gives as empty, is offered under its title.
+            var detail = host.Doc.Objects.Single(o => o.Name == "Detail");
+            detail.Attributes.Name = "";
+            detail.CommitChanges();
+            host.Run("_TelraVikAddTags Detail _Enter");
 
             var labels = Texts(host, "PageTag_");
             Assert.Equal(new[] { "F02", "S03", "W04", "W04", "W04" }, labels.Select(l => l.TextGeometry.PlainText).OrderBy(c => c));
@@ -177,7 +192,7 @@ namespace TelraVik.Tests
 
             var output = host.Run("_TelraVikTagCleanup Detail Start");
 
-            Assert.Contains("Cleanup complete: 5 tags repositioned, 5 tags aligned to rows.", output);
+            Assert.Contains("Cleanup complete: 1 tags repositioned, 5 tags aligned to rows.", output);
             var boxes = host.Doc.Objects.OfType<TextObject>().Where(t => LayerOf(host, t) == TagsLayer).Select(BoxOf).ToArray();
             Assert.Equal(5, boxes.Length);
             Assert.DoesNotContain(true, boxes.SelectMany((a, i) => boxes.Skip(i + 1).Select(b => Overlap(a, b))));

@@ -132,6 +132,8 @@ namespace TelraVik.Tests
         public void PrintBlackWhiteWritesOnePageOfTheLayoutsSize()
         {
             using var host = new TelraVikHost();
+            // Pages in millimetres, the model in metres.
+            host.Doc.PageUnitSystem = UnitSystem.Millimeters;
             host.Run(PlanView);
             host.Run("_telraVikImportLayoutTemplate A1", AddDetail);
 
@@ -177,8 +179,7 @@ namespace TelraVik.Tests
 
             Assert.False(RhinoApp.RunScript($"_telraVikPrint LayoutTemplate_A1 Colour {_dir}/sheet", true));
             Assert.Equal(new[] { "sheet.pdf" }, Directory.GetFiles(_dir).Select(Path.GetFileName));
-            Assert.Equal(new[] { "LayoutTemplate_A1", "LayoutTemplate_A1_TEMP_PRINT" },
-                host.Doc.Views.GetPageViews().Select(p => p.PageName));
+            Assert.Equal(new[] { "LayoutTemplate_A1" }, host.Doc.Views.GetPageViews().Select(p => p.PageName));
         }
 
         [Fact]

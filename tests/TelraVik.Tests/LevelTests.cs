@@ -1,5 +1,7 @@
+using System.Globalization;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using TelraVik.Services;
 using Xunit;
 
 namespace TelraVik.Tests
@@ -84,6 +86,22 @@ namespace TelraVik.Tests
             }
 
             Assert.Equal("Level 00:0:2.7;Level 01:3:2.7", doc.Strings.GetValue("TelraVikLevels"));
+        }
+
+        [Fact]
+        public void StoredHeightsReadTheSameUnderACommaLocaleAndAMalformedEntryIsSkipped()
+        {
+            using var host = new TelraVikHost();
+            host.Run(Box, TwoLevels);
+            host.Doc.Strings.SetString("TelraVikLevels", "Bad:x:2.7;" + host.Doc.Strings.GetValue("TelraVikLevels"));
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var levels = TelraVikLevelDiscovery.FindAllLevels(host.Doc);
+            double height = MetadataService.GetLevelLineMetadata(Named(host, "Level 01_Ceiling")).Height;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+
+            Assert.Equal(new[] { "Level 00 0 2.7", "Level 01 3 2.7" }, levels.Select(l => $"{l.Name} {l.LevelHeight} {l.CeilingHeight}"));
+            Assert.Equal(5.7, height, 9);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Runtime;
+using TelraVik.Services;
 using Xunit;
 
 namespace TelraVik.Tests
@@ -158,6 +159,10 @@ namespace TelraVik.Tests
             Near(0, 0, 1, clip.Plane.Normal);
             Near(0, 0, 1, Viewport(host).CameraDirection);
             Assert.Equal(new[] { "Level 00_Ceiling_RCP_ClippingPlane" }, Clipping(host));
+
+            // The planes carry the level's keys, yet its lines are still found as its lines.
+            var level = TelraVikLevelDiscovery.FindAllLevels(host.Doc).Single(l => l.Name == "Level 00");
+            Assert.Equal((Named(host, "Level 00_SSL").Id, Named(host, "Level 00_Ceiling").Id), (level.FloorLineId, level.CeilingLineId));
         }
 
         [Fact]

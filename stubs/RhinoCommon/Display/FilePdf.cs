@@ -11,7 +11,8 @@ namespace Rhino.Display
         public enum ColorMode
         {
             DisplayColor,
-            PrintColor
+            PrintColor,
+            BlackAndWhite
         }
 
         public ViewCaptureSettings(RhinoPageView sourcePageView, Size mediaSize, int dpi)

@@ -1,4 +1,4 @@
-// Stand-in for the Rhino host (RhinoCommon), written for TelraVik: the object table (add, find, delete, replace, transform, selection).
+// Stand-in for the Rhino host (RhinoCommon), written for TelraVik: the object table (add, find, delete, undelete, replace, transform, selection).
 using System.Collections;
 using Rhino.Geometry;
 
@@ -74,6 +74,18 @@ namespace Rhino.DocObjects.Tables
             }
             objects.Remove(obj);
             obj.IsDeleted = true;
+            return true;
+        }
+
+        /// <summary>Puts a deleted object of this document back, at the end of the table.</summary>
+        public bool Undelete(RhinoObject obj)
+        {
+            if (obj?.Document != doc || !obj.IsDeleted)
+            {
+                return false;
+            }
+            obj.IsDeleted = false;
+            objects.Add(obj);
             return true;
         }
 

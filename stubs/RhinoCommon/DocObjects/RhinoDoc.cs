@@ -29,7 +29,7 @@ namespace Rhino
         public GroupTable Groups { get; }
         public StringTable Strings { get; } = new StringTable();
         public UnitSystem ModelUnitSystem { get; } = UnitSystem.Meters;
-        public UnitSystem PageUnitSystem { get; } = UnitSystem.Meters;
+        public UnitSystem PageUnitSystem { get; set; } = UnitSystem.Meters;
         public double ModelAbsoluteTolerance { get; } = 0.001;
     }
 }

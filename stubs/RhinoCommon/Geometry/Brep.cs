@@ -45,7 +45,7 @@ namespace Rhino.Geometry
         }
 
         /// <summary>One planar face per mesh face.</summary>
-        public static Brep CreateFromMesh(Mesh mesh, bool manageMesh)
+        public static Brep CreateFromMesh(Mesh mesh, bool trimmedTriangles)
         {
             var faces = mesh.Faces.Select(f => (f.IsQuad ? new[] { f.A, f.B, f.C, f.D } : new[] { f.A, f.B, f.C }).Select(i => mesh.Vertices[i]).ToArray());
             return new Brep { Loops = faces.ToList() };

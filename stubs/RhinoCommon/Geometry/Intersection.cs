@@ -92,7 +92,7 @@ namespace Rhino.Geometry.Intersect
 namespace Rhino.Geometry
 {
     /// <summary>A spatial index of elements by box; search reports every element whose box meets the search box.</summary>
-    public class RTree
+    public class RTree : IDisposable
     {
         private readonly List<(BoundingBox Box, int Id)> _elements = new List<(BoundingBox, int)>();
 
@@ -110,6 +110,11 @@ namespace Rhino.Geometry
                 callback(this, new RTreeEventArgs(id));
             }
             return true;
+        }
+
+        /// <summary>Nothing native is held here.</summary>
+        public void Dispose()
+        {
         }
     }
 
