@@ -22,6 +22,16 @@ namespace TelraVik
         {
         }
 
+        /// <summary>A detail's label: its name, else its descriptive title, else a short ID.</summary>
+        /// <param name="detail">The detail object.</param>
+        /// <returns>The label shown for the detail.</returns>
+        public static string GetDetailLabel(DetailViewObject detail)
+        {
+            // An empty name counts as none. Substring(0, 8) takes the first eight hex characters
+            // of the GUID's string form.
+            return string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}" : detail.Attributes.Name;
+        }
+
         /// <summary>Collects detail labels from the active layout, or from all layouts when no layout is active.</summary>
         /// <param name="doc">Active Rhino document.</param>
         /// <returns>Detail labels displayed to the user.</returns>
@@ -37,10 +47,7 @@ namespace TelraVik
             {
                 foreach (var detail in activeLayout.GetDetailViews())
                 {
-                    // Substring(0, 8) takes the first eight hex characters of the GUID's string
-                    // form.
-                    string name = string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}" : detail.Attributes.Name;
-                    list.Add(name);
+                    list.Add(GetDetailLabel(detail));
                 }
             }
             else
@@ -49,7 +56,7 @@ namespace TelraVik
                 {
                     foreach (var detail in layout.GetDetailViews())
                     {
-                        string name = string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.DescriptiveTitle ?? $"Detail {detail.Id.ToString().Substring(0, 8)}" : detail.Attributes.Name;
+                        string name = GetDetailLabel(detail);
                         string layoutName = layout.PageName ?? "Unknown Layout";
                         // The layout prefix tells apart details that share a name across layouts.
                         list.Add($"{layoutName} - {name}");

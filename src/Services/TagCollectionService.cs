@@ -131,10 +131,8 @@ namespace TelraVik.Services
             var options = new List<DetailOption>();
             foreach (var detail in detailViews)
             {
-                // An empty name falls through to the descriptive title, as in the picker's list.
-                string name = !string.IsNullOrEmpty(detail.Attributes?.Name) ? detail.Attributes.Name :
-                              detail.DescriptiveTitle ??
-                              "Detail " + detail.Id.ToString().Substring(0, 8);
+                // The same label as in the picker's list, so the choice matches back.
+                string name = DetailPickerDialog.GetDetailLabel(detail);
 
                 options.Add(new DetailOption { DisplayName = name, Detail = detail });
             }
