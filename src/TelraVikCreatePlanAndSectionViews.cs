@@ -76,7 +76,7 @@ namespace TelraVik
                 return result;
             }
 
-            // Apply approach: Plan view → Geometry selection → Configure section viewport
+            // Plan view, then geometry selection, then the section viewport
             var setupResult = GeometryHelper.SetupPlanViewWithGeometrySelection(doc, activeView, false);
             if (setupResult != Result.Success)
             {
@@ -146,7 +146,7 @@ namespace TelraVik
             var (proceed5, isInfinite, viewDepth, result5) = GetViewDepth();
             if (!proceed5) return result5;
 
-            // Apply approach: Plan view → Geometry selection → Configure viewport
+            // Plan view, then geometry selection, then the viewport
             var setupResult = GeometryHelper.SetupPlanViewWithGeometrySelection(doc, activeView, isRcp);
             if (setupResult != Result.Success)
             {

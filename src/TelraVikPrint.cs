@@ -22,14 +22,14 @@ namespace TelraVik
         /// </summary>
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            // 1) Pick layout
+            // Pick layout
             var layout = PickLayout(doc);
             if (layout == null) return Result.Cancel;
 
-            // 2) Ask user for black/white or colour
+            // Ask user for black/white or colour
             bool colour = AskColour();
 
-            // 3) File path
+            // File path
             var savePath = GetSavePath(layout.PageName);
             if (string.IsNullOrWhiteSpace(savePath)) return Result.Cancel;
             if (!savePath.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
@@ -39,14 +39,14 @@ namespace TelraVik
             // overlay; for black/white it is the result.
             string finalPath = savePath;
 
-            // 4) First PDF (black/white)
+            // First PDF (black/white)
             if (!PrintLayoutToPdf(doc, layout, finalPath, blackAndWhite: true))
             {
                 RhinoApp.WriteLine("Failed to produce first PDF.");
                 return Result.Failure;
             }
 
-            // 5) If colour requested, create temp layout
+            // If colour requested, create temp layout
             if (!colour) return Result.Success;
             var tempLayout = CreateTempLayout(doc, layout);
 
@@ -72,7 +72,7 @@ namespace TelraVik
             }
 
 
-            // 6) Second PDF (shaded version)
+            // Second PDF (shaded version)
             string shadedPath = Path.Combine(
                 Path.GetDirectoryName(finalPath) ?? "",
                 Path.GetFileNameWithoutExtension(finalPath) + "_shaded.pdf"
@@ -89,7 +89,7 @@ namespace TelraVik
                 return Result.Failure;
             }
 
-            // 7) Build colour overlay PDF
+            // Build colour overlay PDF
             string colourOut = Path.Combine(
                 Path.GetDirectoryName(finalPath) ?? "",
                 Path.GetFileNameWithoutExtension(finalPath) + "_colour.pdf"
@@ -106,7 +106,7 @@ namespace TelraVik
                 return Result.Failure;
             }
 
-            // 8) Cleanup
+            // Cleanup
             doc.Views.ActiveView = layout;
             if (tempLayout != null) tempLayout.Close();
 

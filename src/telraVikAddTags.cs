@@ -29,7 +29,7 @@ namespace TelraVik
         {
             try
             {
-                // 1. Get target detail from layout - use the new service
+                // Get target detail from layout
                 var detailResult = GetDetailFromDialog(doc);
                 // Every step below returns early before any document change until the existing
                 // tags are removed, so a cancel or failure up to the object prompt leaves the
@@ -42,7 +42,7 @@ namespace TelraVik
                 // Set the active detail
                 activeLayout.SetActiveDetail(activeDetail.Id);
                 
-                // 2. Get the detail's viewport properties
+                // Get the detail's viewport properties
                 var detailViewport = activeLayout.ActiveViewport;
                 // ActiveViewport is read after SetActiveDetail, so it is the detail's own viewport
                 // and not the page's.
@@ -52,7 +52,7 @@ namespace TelraVik
                     return Result.Failure;
                 }
 
-                // 3. Create layout hierarchy
+                // Create layout hierarchy
                 string layoutName = GetLayoutName(activeLayout);
                 if (string.IsNullOrEmpty(layoutName))
                 {
@@ -60,7 +60,7 @@ namespace TelraVik
                     return Result.Failure;
                 }
 
-                // 4. Get or create detail name
+                // Get or create detail name
                 string detailName = GetDetailName(activeDetail);
                 if (string.IsNullOrEmpty(detailName))
                 {
@@ -68,7 +68,7 @@ namespace TelraVik
                     return Result.Failure;
                 }
 
-                // 5. Create or get layers using the new service
+                // Create or get layers
                 var tagsLayer = CreateDetailTagsLayer(doc, layoutName, detailName);
                 if (tagsLayer == null)
                 {
@@ -76,7 +76,7 @@ namespace TelraVik
                     return Result.Failure;
                 }
 
-                // 6. Check for existing tags for this specific detail
+                // Check for existing tags for this specific detail
                 int existingDetailTags = CountExistingDetailTags(doc, tagsLayer);
                 // The user is asked only when annotations already sit on this detail's tags layer;
                 // answering No cancels without deleting anything.
@@ -87,7 +87,7 @@ namespace TelraVik
                     if (!confirmResult.confirmed) return Result.Cancel;
                 }
 
-                // 7. Get objects to tag
+                // Get objects to tag
                 var objectsResult = GetObjectsToTag(doc);
                 if (!objectsResult.success) return objectsResult.result;
                 var taggedObjects = objectsResult.objects;
@@ -98,16 +98,16 @@ namespace TelraVik
                     return Result.Success;
                 }
                 
-                // 8. Perform visibility analysis
+                // Perform visibility analysis
                 var visibilityResults = PerformVisibilityAnalysis(doc, taggedObjects, detailViewport);
                 
-                // 9. Remove existing tags for this detail (excluding legend)
+                // Remove existing tags for this detail (excluding legend)
                 RemoveExistingDetailTags(doc, tagsLayer);
                 
-                // 10. Remove existing legend for this detail
+                // Remove existing legend for this detail
                 LegendService.RemoveExistingLegend(doc, tagsLayer, layoutName, detailName);
 
-                // 11. Change to page space and create page-space tags and legend
+                // Change to page space and create page-space tags and legend
                 activeLayout.SetPageAsActive();
                 
                 // Tags are made after SetPageAsActive so they are added in page space over the

@@ -24,7 +24,7 @@ namespace TelraVik
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            // Phase 1: Select View
+            // Select the view
             var viewResult = GetNamedViewToAdjust(doc);
             if (!viewResult.success)
                 return viewResult.result;
@@ -38,7 +38,7 @@ namespace TelraVik
                 return Result.Failure;
             }
 
-            // Phase 2: Find associated clipping plane
+            // Find the associated clipping plane
             var clippingResult = ClippingPlaneService.FindClippingPlaneForView(doc, viewName);
             var clippingPlane = clippingResult.Item1;
             var currentSettings = clippingResult.Item2;
@@ -49,10 +49,10 @@ namespace TelraVik
                 return Result.Failure;
             }
 
-            // Phase 3: Extract level info
+            // Extract the level info
             string levelInfo = ExtractLevelInfoFromViewName(viewName);
 
-            // Phase 4: Show dialog
+            // Show the dialog
             var dialog = new ViewDepthAdjustDialog(viewName, levelInfo, currentSettings);
             
             // Each change in the dialog is applied at once, so the clipping plane previews live
@@ -105,7 +105,7 @@ namespace TelraVik
                 return (false, null, Result.Failure);
             }
 
-            // Use the enhanced dialog for selection
+            // Pick from all named views
             var dialog = new TelraVik.NamedViewPickerDialog(doc);
             string selectedView = dialog.ShowModal();
 

@@ -34,7 +34,7 @@ namespace TelraVik.Services
         {
             try
             {
-                // 1. Collect unique tag code + description pairs from visible objects
+                // Collect unique tag code + description pairs from visible objects
                 var legendEntries = CollectLegendEntries(taggedObjects, visibilityResults);
                 
                 // With nothing visible and described there is no legend, and false is returned
@@ -45,10 +45,10 @@ namespace TelraVik.Services
                     return false;
                 }
 
-                // 2. Format and sort legend text
+                // Format and sort legend text
                 var legendText = FormatLegendTextWithTabsAndSpacing(legendEntries);
 
-                // 3. Create text entity in page space
+                // Create text entity in page space
                 var legendTextId = CreateLegendTextEntity(doc, legendText, pageView, tagsLayer, layoutName, detailName);
 
                 if (legendTextId != Guid.Empty)

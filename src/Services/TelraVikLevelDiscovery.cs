@@ -59,7 +59,7 @@ namespace TelraVik.Services
                     // missing; the level is then dropped instead of returned half-built.
                     if (level != null)
                     {
-                        // Try to update line IDs from metadata (more precise than layout-based detection)
+                        // Update line IDs from metadata
                         UpdateLineIdsFromMetadata(doc, level);
 
                         // Line IDs are filled in before the level is added, so callers never see a
@@ -217,8 +217,7 @@ namespace TelraVik.Services
         }
 
         /// <summary>
-        /// Enhanced method to update line IDs using metadata instead of layout references
-        /// More precise than the legacy layout-based approach
+        /// Updates the level's line IDs from the level line metadata
         /// </summary>
         private static void UpdateLineIdsFromMetadata(RhinoDoc doc, TelraVikLevel level)
         {
