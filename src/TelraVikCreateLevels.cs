@@ -363,7 +363,7 @@ namespace TelraVik
             }
                     
             // Create level layers and geometry
-            var khLevelsList = new List<TelraVikLevel>();
+            var createdLevels = new List<TelraVikLevel>();
 
             for (int i = 0; i < levels.Length; i++)
             {
@@ -453,7 +453,7 @@ namespace TelraVik
                 CreateLevelGroup(doc, floorLineIds, level.Name + "_SSL");
                 CreateLevelGroup(doc, ceilingLineIds, level.Name + "_Ceiling");
 
-                khLevelsList.Add(telraVikLevel);
+                createdLevels.Add(telraVikLevel);
             }
 
             // These counts assume every line, label and group was created. Failures are not
@@ -461,7 +461,7 @@ namespace TelraVik
             RhinoApp.WriteLine($"Created {levels.Length * 2} lines and {levels.Length * 2} labels in {levels.Length * 2} groups");
             RhinoApp.WriteLine("Layer structure: telraVik::levels::labels, telraVik::levels::[Level Name]::floor::clipping, telraVik::levels::[Level Name]::ceiling::clipping");
             
-            return khLevelsList;
+            return createdLevels;
         }
 
         /// <summary>

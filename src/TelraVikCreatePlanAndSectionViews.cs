@@ -125,16 +125,16 @@ namespace TelraVik
             }
 
             // Get TelraVik level selection
-            var (proceed2, levelSelection, result2) = GetTelraVikLevel(doc);
-            if (!proceed2) return result2;
+            var (levelChosen, levelSelection, levelResult) = GetTelraVikLevel(doc);
+            if (!levelChosen) return levelResult;
 
-            // The null-forgiving operator is used because proceed2 is true only when a selection
+            // The null-forgiving operator is used because levelChosen is true only when a selection
             // was returned.
             var selectedLevel = levelSelection!.Level;
 
             // Get view type (rcp or floorPlan)
-            var (proceed3, isRcp, viewType, result3) = GetViewType(levelSelection.LevelTypeForViewSuggestion);
-            if (!proceed3) return result3;
+            var (typeChosen, isRcp, viewType, typeResult) = GetViewType(levelSelection.LevelTypeForViewSuggestion);
+            if (!typeChosen) return typeResult;
 
             // Get cut distance
             var cutDistance = GetCutDistance();
@@ -143,8 +143,8 @@ namespace TelraVik
             if (!cutDistance.HasValue) return Result.Cancel;
 
             // Get view depth
-            var (proceed5, isInfinite, viewDepth, result5) = GetViewDepth();
-            if (!proceed5) return result5;
+            var (depthChosen, isInfinite, viewDepth, depthResult) = GetViewDepth();
+            if (!depthChosen) return depthResult;
 
             // Plan view, then geometry selection, then the viewport
             var setupResult = GeometryHelper.SetupPlanViewWithGeometrySelection(doc, activeView, isRcp);

@@ -466,8 +466,8 @@ namespace TelraVik
 
                 foreach (var baseCrv in curves)
                 {
-                    var c = (Curve)baseCrv.Duplicate();
-                    c.Transform(xform);
+                    var arrowCurve = (Curve)baseCrv.Duplicate();
+                    arrowCurve.Transform(xform);
                     var attrs = new ObjectAttributes
                     {
                         Name = $"SectionArrow_{sectionName}",
@@ -475,7 +475,7 @@ namespace TelraVik
                         ColorSource = ObjectColorSource.ColorFromObject,
                         ObjectColor = System.Drawing.Color.Blue
                     };
-                    var id = doc.Objects.AddCurve(c, attrs);
+                    var id = doc.Objects.AddCurve(arrowCurve, attrs);
                     if (id != Guid.Empty) ids.Add(id);
                 }
 
@@ -623,14 +623,14 @@ namespace TelraVik
                 foreach (var baseCrv in _arrowCurves)
                 {
                     // Start arrow
-                    var c1 = (Curve)baseCrv.Duplicate();
-                    c1.Transform(xformStart);
-                    e.Display.DrawCurve(c1, System.Drawing.Color.Red, 2);
+                    var startArrow = (Curve)baseCrv.Duplicate();
+                    startArrow.Transform(xformStart);
+                    e.Display.DrawCurve(startArrow, System.Drawing.Color.Red, 2);
                     
                     // End arrow
-                    var c2 = (Curve)baseCrv.Duplicate();
-                    c2.Transform(xformEnd);
-                    e.Display.DrawCurve(c2, System.Drawing.Color.Red, 2);
+                    var endArrow = (Curve)baseCrv.Duplicate();
+                    endArrow.Transform(xformEnd);
+                    e.Display.DrawCurve(endArrow, System.Drawing.Color.Red, 2);
                 }
                 
                 // Draw direction text using Rhino's Draw3dText in Arial

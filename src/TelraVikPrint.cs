@@ -144,9 +144,9 @@ namespace TelraVik
                 if (res == Rhino.Input.GetResult.Cancel) return false;
                 if (res == Rhino.Input.GetResult.Option)
                 {
-                    var opt1 = opt.Option();
-                    if (opt1.Index == colIdx) return true;
-                    if (opt1.Index == bwIdx) return false;
+                    var option = opt.Option();
+                    if (option.Index == colIdx) return true;
+                    if (option.Index == bwIdx) return false;
                 }
             }
         }

@@ -31,14 +31,14 @@ namespace TelraVik
         {
             try
             {
-                var viewport = doc.Views.ActiveView;
-                if (viewport == null)
+                var view = doc.Views.ActiveView;
+                if (view == null)
                 {
                     RhinoApp.WriteLine("No active view found.");
                     return Result.Failure;
                 }
 
-                RhinoViewport activeViewport = viewport.ActiveViewport;
+                RhinoViewport activeViewport = view.ActiveViewport;
                 
                 // Saved before the projection change so the original display mode can be restored
                 // afterwards.
@@ -61,7 +61,7 @@ namespace TelraVik
                 
                 activeViewport.Name = "Perspective";
 
-                viewport.Redraw();
+                view.Redraw();
 
                 RhinoApp.WriteLine($"Reset view to perspective with {displayModeDescription.EnglishName} display mode");
                 return Result.Success;

@@ -38,11 +38,11 @@ namespace TelraVik
             try
             {
                 // Collect TelraVik page-space tags
-                var hasTelraVikTags = TagCollectionService.GetTelraVikPageTextObjects(doc);
+                var telraVikTags = TagCollectionService.GetTelraVikPageTextObjects(doc);
 
                 // Returns before asking for options, so the user is never prompted when there is
                 // nothing to clean.
-                if (hasTelraVikTags.Count == 0)
+                if (telraVikTags.Count == 0)
                 {
                     RhinoApp.WriteLine("No TelraVik page-space tags found to clean up.");
                     return Result.Cancel;
@@ -56,10 +56,10 @@ namespace TelraVik
                 }
 
                 // Start the cleanup process
-                RhinoApp.WriteLine($"Found {hasTelraVikTags.Count} tags to clean up...");
+                RhinoApp.WriteLine($"Found {telraVikTags.Count} tags to clean up...");
                 
                 // Group TelraVik page-space tags into rows BEFORE cleanup for alignment
-                var labelItems = TagCollectionService.BuildLabelItems(doc, hasTelraVikTags, cleanupOptions.MinSpacing);
+                var labelItems = TagCollectionService.BuildLabelItems(doc, telraVikTags, cleanupOptions.MinSpacing);
                 // RowTolerance decides how far apart vertically tags can be and still share a row.
                 var rows = RowGroupingService.GroupByRow(labelItems, cleanupOptions.RowTolerance);
                 RhinoApp.WriteLine($"Grouped tags into {rows.Count} rows for alignment.");

@@ -79,19 +79,19 @@ namespace TelraVik
         private double? GetScale()
         {
             double scale = 100.0;
-            var getScale = RhinoGet.GetNumber("Enter scale (1:X format, enter X)", false, ref scale);
+            var scaleResult = RhinoGet.GetNumber("Enter scale (1:X format, enter X)", false, ref scale);
             // The prompt defaults to 100, so pressing Enter gives 1:100; only a strictly positive
             // value is accepted.
-            return (getScale == Result.Success && scale > 0.0) ? scale : (double?)null;
+            return (scaleResult == Result.Success && scale > 0.0) ? scale : (double?)null;
         }
 
         private (bool success, Rectangle3d rectangle, Result result) GetDetailRectangle()
         {
             Point3d[] rectanglePoints;
-            var getRectangle = RhinoGet.GetRectangle(out rectanglePoints);
+            var rectangleResult = RhinoGet.GetRectangle(out rectanglePoints);
             
-            if (getRectangle != Result.Success)
-                return (false, Rectangle3d.Unset, getRectangle);
+            if (rectangleResult != Result.Success)
+                return (false, Rectangle3d.Unset, rectangleResult);
 
             // The polyline from the prompt is turned into a rectangle; a degenerate pick such as
             // zero width fails validity and stops the command before anything is added.

@@ -541,8 +541,8 @@ namespace TelraVik
                         var added = doc.Objects.FindId(guid);
                         if (added != null)
                         {
-                            var ud = added.Attributes.UserDictionary;
-                            if (ud != null)
+                            var userDictionary = added.Attributes.UserDictionary;
+                            if (userDictionary != null)
                             {
                                 // Anchor for precise PAGE point
                                 var anchor = new ArchivableDictionary();
@@ -550,7 +550,7 @@ namespace TelraVik
                                 // goes into the user dictionary of the object now in the document,
                                 // and CommitChanges saves it.
                                 anchor.Set("P", pageSpacePoint);     // Point3d in PAGE space
-                                ud.Set("AnchorPage", anchor);
+                                userDictionary.Set("AnchorPage", anchor);
                                 added.CommitChanges();
                             }
                         }

@@ -143,10 +143,10 @@ namespace TelraVik.Services
             // ends the walk with false.
             while (currentLayer != null && currentLayer.ParentLayerId != Guid.Empty)
             {
-                var parentId = doc.Layers.FindId(currentLayer.ParentLayerId);
-                if (parentId != null && parentId.Id == parentLayer.Id)
+                var parent = doc.Layers.FindId(currentLayer.ParentLayerId);
+                if (parent != null && parent.Id == parentLayer.Id)
                     return true;
-                currentLayer = parentId;
+                currentLayer = parent;
             }
             return false;
         }

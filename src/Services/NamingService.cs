@@ -36,7 +36,7 @@ namespace TelraVik.Services
             var viewType = parts[parts.Length - 2];
             // Parsing from the end lets a level name keep its own underscores. For example,
             // "Level_2_SSL_FloorPlan_ClippingPlane" gives level "Level_2" and type "SSL".
-            var lt = parts[parts.Length - 3];
+            var levelTypePart = parts[parts.Length - 3];
 
             if (!string.Equals(last, "ClippingPlane", StringComparison.OrdinalIgnoreCase))
                 return false;
@@ -49,7 +49,7 @@ namespace TelraVik.Services
                     return false;
             }
 
-            levelType = lt;
+            levelType = levelTypePart;
             // The level name is rejoined with single underscores, so doubled, leading or trailing
             // underscores in the original level name are not restored.
             levelName = string.Join("_", parts, 0, parts.Length - 3);

@@ -185,8 +185,8 @@ namespace TelraVik.Services
                 var textBbox = textObj.Geometry.GetBoundingBox(false);
                 // A minimum extent of 0.001 keeps a degenerate text from giving a zero-size box
                 // before padding is added.
-                double w = Math.Max(0.001, textBbox.Max.X - textBbox.Min.X) + padding;
-                double h = Math.Max(0.001, textBbox.Max.Y - textBbox.Min.Y) + padding;
+                double width = Math.Max(0.001, textBbox.Max.X - textBbox.Min.X) + padding;
+                double height = Math.Max(0.001, textBbox.Max.Y - textBbox.Min.Y) + padding;
 
                 // Get additional text properties
                 // First try the UserString (which should have the correct unmodified TagCode)
@@ -205,8 +205,8 @@ namespace TelraVik.Services
                     TextObj = textObj,
                     Anchor = new Rhino.Geometry.Point3d(anchor.X, anchor.Y, 0),
                     CurrentPos = new Rhino.Geometry.Point3d(plane.Origin.X, plane.Origin.Y, 0),
-                    Width = w,
-                    Height = h,
+                    Width = width,
+                    Height = height,
                     TagCode = tagCode,
                     SourceObjectId = sourceObjectId,
                     IsAligned = isAligned

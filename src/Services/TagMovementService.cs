@@ -140,14 +140,14 @@ namespace TelraVik.Services
         {
             try
             {
-                var anchorDict = attributes.UserDictionary;
+                var userDictionary = attributes.UserDictionary;
                 // If the dictionary is null, no anchor is stored, and the next run falls back to
                 // the text origin.
-                if (anchorDict != null)
+                if (userDictionary != null)
                 {
                     var anchorPageDict = new Rhino.Collections.ArchivableDictionary();
                     anchorPageDict.Set("P", anchor);
-                    anchorDict.Set("AnchorPage", anchorPageDict);
+                    userDictionary.Set("AnchorPage", anchorPageDict);
                 }
             }
             catch (Exception ex)

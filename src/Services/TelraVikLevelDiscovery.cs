@@ -202,18 +202,18 @@ namespace TelraVik.Services
             }
 
             // Test both paths
-            string path1 = parentLayer.Name + "::clipping";
+            string shortPath = parentLayer.Name + "::clipping";
             // Two candidate paths are probed and logged only for diagnosis; neither result is used
             // to recover the layer.
-            string path2 = "telraVik::levels::" + parentLayer.FullPath + "::clipping";
+            string nestedPath = "telraVik::levels::" + parentLayer.FullPath + "::clipping";
 
-            RhinoApp.WriteLine($"  Trying path1: '{path1}'");
-            int test1 = doc.Layers.FindByFullPath(path1, -1);
-            RhinoApp.WriteLine($"  Result1: {test1}");
+            RhinoApp.WriteLine($"  Trying path1: '{shortPath}'");
+            int shortPathIndex = doc.Layers.FindByFullPath(shortPath, -1);
+            RhinoApp.WriteLine($"  Result1: {shortPathIndex}");
 
-            RhinoApp.WriteLine($"  Trying path2: '{path2}'");
-            int test2 = doc.Layers.FindByFullPath(path2, -1);
-            RhinoApp.WriteLine($"  Result2: {test2}");
+            RhinoApp.WriteLine($"  Trying path2: '{nestedPath}'");
+            int nestedPathIndex = doc.Layers.FindByFullPath(nestedPath, -1);
+            RhinoApp.WriteLine($"  Result2: {nestedPathIndex}");
         }
 
         /// <summary>
