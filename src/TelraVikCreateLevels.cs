@@ -668,7 +668,7 @@ namespace TelraVik
                     var fallbackLayer = doc.Layers[doc.Layers.FindByFullPath("telraVik::levels", -1)];
                     if (fallbackLayer != null)
                     {
-                        labelsLayerIndex = TelraVik.Services.LayerService.CreateOrGetLayer(doc, "labels", fallbackLayer).Index;
+                        labelsLayerIndex = LayerService.CreateOrGetLayer(doc, "labels", fallbackLayer).Index;
                     }
                 }
             }

@@ -24,7 +24,7 @@ namespace TelraVik
 
         public override string EnglishName => "telraVikCreatePlandAndSectionViews";
 
-        protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             var (proceed, isSection, result) = GetViewMode();
             if (!proceed)
@@ -350,7 +350,7 @@ namespace TelraVik
 
             go.SetCommandPrompt(prompt);
             var rcpOption = go.AddOption("rcp");
-            var floorOption = go.AddOption("floorPlan");
+            go.AddOption("floorPlan");
 
             if (go.Get() != GetResult.Option)
             {
@@ -376,7 +376,7 @@ namespace TelraVik
             var go = new GetOption();
             go.SetCommandPrompt("View depth type");
             var infiniteOption = go.AddOption("infinite");
-            var finiteOption = go.AddOption("finite");
+            go.AddOption("finite");
 
             if (go.Get() != GetResult.Option)
             {
@@ -511,7 +511,7 @@ namespace TelraVik
             DeactivateAllClippingPlanes(doc, activeView!.ActiveViewport);
 
             // Activate the current clipping plane by adding the viewport to its ClipViewportIds
-            clippingPlaneObject.AddClipViewport(activeView!.ActiveViewport, true);
+            clippingPlaneObject.AddClipViewport(activeView.ActiveViewport, true);
             RhinoApp.WriteLine($"Activated new clipping plane for {level.Name} {levelType}");
 
             // Add clipping plane to level group

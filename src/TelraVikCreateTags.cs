@@ -203,14 +203,13 @@ namespace TelraVik
             var getOpt = new Rhino.Input.Custom.GetOption();
             getOpt.SetCommandPrompt("Place text tags in document?");
             var yesIdx = getOpt.AddOption("Yes");
-            var noIdx = getOpt.AddOption("No");
+            getOpt.AddOption("No");
 
             var res = getOpt.Get();
             if (res != Rhino.Input.GetResult.Option)
                 return null;
 
-            var pick = getOpt.OptionIndex();
-            return pick == yesIdx;
+            return getOpt.OptionIndex() == yesIdx;
         }
 
         private Result PlaceTextTags(RhinoDoc doc, List<RhinoObject> taggedObjects, bool shouldOverwriteTags)
@@ -291,7 +290,7 @@ namespace TelraVik
             var existingTags = new List<Guid>();
             var taggedObjectIds = taggedObjects.Select(obj => obj.Id).ToHashSet();
 
-            var textObjects = doc.Objects.GetObjectList(Rhino.DocObjects.ObjectType.Annotation);
+            var textObjects = doc.Objects.GetObjectList(ObjectType.Annotation);
 
             foreach (var obj in textObjects)
             {
@@ -426,7 +425,7 @@ namespace TelraVik
                         };
 
                         // Create text attributes
-                        var textAttributes = new Rhino.DocObjects.ObjectAttributes
+                        var textAttributes = new ObjectAttributes
                         {
                             LayerIndex = tagLayer.Index,
                             Name = $"Tag_{tagCode}"
@@ -527,7 +526,7 @@ namespace TelraVik
             {
                 var go = new Rhino.Input.Custom.GetObject();
                 go.SetCommandPrompt("Select objects to tag (Press Enter for all objects with ElementType and Material)");
-                go.GeometryFilter = Rhino.DocObjects.ObjectType.AnyObject;
+                go.GeometryFilter = ObjectType.AnyObject;
                 go.SubObjectSelect = false;
                 go.GroupSelect = true;
                 go.EnablePreSelect(true, true);
@@ -602,14 +601,13 @@ namespace TelraVik
             var promptMessage = $"{existingTagCount} of {totalCount} selected objects already have TagCode. Existing tags will be overwritten, continue?";
             getOpt.SetCommandPrompt(promptMessage);
             var yesIdx = getOpt.AddOption("Yes");
-            var noIdx = getOpt.AddOption("No");
+            getOpt.AddOption("No");
 
             var res = getOpt.Get();
             if (res != Rhino.Input.GetResult.Option)
                 return (false, false, Result.Cancel);
 
-            var pick = getOpt.OptionIndex();
-            var overwriteConfirmed = (pick == yesIdx);
+            var overwriteConfirmed = getOpt.OptionIndex() == yesIdx;
 
             return (true, overwriteConfirmed, Result.Success);
         }
@@ -619,14 +617,13 @@ namespace TelraVik
             var getOpt = new Rhino.Input.Custom.GetOption();
             getOpt.SetCommandPrompt("Group by material for prefix selection?");
             var yesIdx = getOpt.AddOption("Yes");
-            var noIdx = getOpt.AddOption("No");
+            getOpt.AddOption("No");
 
             var res = getOpt.Get();
             if (res != Rhino.Input.GetResult.Option)
                 return null;
 
-            var pick = getOpt.OptionIndex();
-            return pick == yesIdx;
+            return getOpt.OptionIndex() == yesIdx;
         }
 
         private string CreateGroupingKey(RhinoObject obj)

@@ -8,9 +8,7 @@ using Rhino.Input.Custom;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GeoTextEntity = Rhino.Geometry.TextEntity;
 using TelraVik.Services;
-using RhinoMath = Rhino.RhinoMath;
 
 namespace TelraVik
 {
@@ -451,8 +449,7 @@ namespace TelraVik
             var dimStyle = doc.DimStyles.FindName("Arial");
             if (dimStyle != null && !string.Equals(dimStyle.Font.FamilyName, "Arial", StringComparison.OrdinalIgnoreCase))
             {
-                var newFont = new Font("Arial");
-                dimStyle.Font = newFont;
+                dimStyle.Font = new Font("Arial");
                 doc.DimStyles.Modify(dimStyle, dimStyle.Id, quiet: true);
             }
 
@@ -481,7 +478,7 @@ namespace TelraVik
 
                 // section name label
                 var textPlane = new Plane(at, Vector3d.XAxis, Vector3d.YAxis);
-                var textEntity = new GeoTextEntity
+                var textEntity = new TextEntity
                 {
                     PlainText = sectionName,
                     Plane = textPlane,
@@ -651,10 +648,9 @@ namespace TelraVik
                 
                 // Direction arrow symbol, no dashes
                 string arrowSymbol = _isFlipped ? "►" : "◄";
-                string displayText = $"{arrowSymbol}";    // no dashes
                 
                 // Draw text using Rhino's internal display in Arial
-                e.Display.Draw3dText(displayText, System.Drawing.Color.DarkGreen, textPlane, 1.0, 
+                e.Display.Draw3dText(arrowSymbol, System.Drawing.Color.DarkGreen, textPlane, 1.0, 
                     "Arial");
             }
 

@@ -35,12 +35,9 @@ namespace TelraVik
             if (!savePath.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
                 savePath += ".pdf";
 
-            // For colour output this file is only an intermediate and is deleted after the
-            // overlay; for black/white it is the result.
-            string finalPath = savePath;
-
-            // First PDF (black/white)
-            if (!PrintLayoutToPdf(doc, layout, finalPath, blackAndWhite: true))
+            // First PDF (black/white). For colour output this file is only an intermediate and is
+            // deleted after the overlay; for black/white it is the result.
+            if (!PrintLayoutToPdf(doc, layout, savePath, blackAndWhite: true))
             {
                 RhinoApp.WriteLine("Failed to produce first PDF.");
                 return Result.Failure;
@@ -74,8 +71,8 @@ namespace TelraVik
 
             // Second PDF (shaded version)
             string shadedPath = Path.Combine(
-                Path.GetDirectoryName(finalPath) ?? "",
-                Path.GetFileNameWithoutExtension(finalPath) + "_shaded.pdf"
+                Path.GetDirectoryName(savePath) ?? "",
+                Path.GetFileNameWithoutExtension(savePath) + "_shaded.pdf"
             );
 
             // Printed with the same size and DPI as the first PDF so the pages line up when
@@ -91,14 +88,14 @@ namespace TelraVik
 
             // Build colour overlay PDF
             string colourOut = Path.Combine(
-                Path.GetDirectoryName(finalPath) ?? "",
-                Path.GetFileNameWithoutExtension(finalPath) + "_colour.pdf"
+                Path.GetDirectoryName(savePath) ?? "",
+                Path.GetFileNameWithoutExtension(savePath) + "_colour.pdf"
             );
 
             // Both inputs must exist on disk, because the overlay reads them from file rather than
             // from memory.
-            if (File.Exists(finalPath) && File.Exists(shadedPath))
-                Services.PdfOverlayHelper.Overlay(finalPath, shadedPath, colourOut, true);
+            if (File.Exists(savePath) && File.Exists(shadedPath))
+                Services.PdfOverlayHelper.Overlay(savePath, shadedPath, colourOut, true);
             else
             {
                 RhinoApp.WriteLine("Overlay skipped: one or both PDFs missing.");
@@ -111,7 +108,7 @@ namespace TelraVik
             if (tempLayout != null) tempLayout.Close();
 
             // Deletion failures are swallowed, so stray intermediates may remain without error.
-            TryDelete(finalPath);
+            TryDelete(savePath);
             TryDelete(shadedPath);
 
             RhinoApp.WriteLine("Created colour overlay: " + colourOut);
@@ -126,7 +123,7 @@ namespace TelraVik
 
             // Page names are matched case-insensitively and the first match wins, so duplicate
             // names always resolve to the earliest layout.
-            return System.Linq.Enumerable.FirstOrDefault<Rhino.Display.RhinoPageView>(doc.Views.GetPageViews(), pv => string.Equals(pv.PageName, selectedName, StringComparison.OrdinalIgnoreCase));
+            return doc.Views.GetPageViews().FirstOrDefault(pv => string.Equals(pv.PageName, selectedName, StringComparison.OrdinalIgnoreCase));
         }
 
         private bool AskColour()
@@ -176,11 +173,11 @@ namespace TelraVik
                 double pageHeight = layout.PageHeight;
 
                 // Convert page size from page units → inches
-                Rhino.UnitSystem currentUnit = doc.PageUnitSystem;
+                UnitSystem currentUnit = doc.PageUnitSystem;
                 // Example: a page of 420 × 297 in millimetres gives 16.54 × 11.69 inches, or 4960
                 // × 3507 pixels at 300 DPI.
-                double pageWidthInches = Rhino.RhinoMath.UnitScale(currentUnit, Rhino.UnitSystem.Inches) * pageWidth;
-                double pageHeightInches = Rhino.RhinoMath.UnitScale(currentUnit, Rhino.UnitSystem.Inches) * pageHeight;
+                double pageWidthInches = RhinoMath.UnitScale(currentUnit, UnitSystem.Inches) * pageWidth;
+                double pageHeightInches = RhinoMath.UnitScale(currentUnit, UnitSystem.Inches) * pageHeight;
 
                 // Match document aspect ratio exactly
                 System.Drawing.Size sizePx = new System.Drawing.Size(

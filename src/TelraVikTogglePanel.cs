@@ -6,7 +6,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using TelraVik.Services;
 using TelraVik.Models;
-using TelraVik;
 
 
 

@@ -82,13 +82,12 @@ namespace TelraVik
             var scaleResult = RhinoGet.GetNumber("Enter scale (1:X format, enter X)", false, ref scale);
             // The prompt defaults to 100, so pressing Enter gives 1:100; only a strictly positive
             // value is accepted.
-            return (scaleResult == Result.Success && scale > 0.0) ? scale : (double?)null;
+            return (scaleResult == Result.Success && scale > 0.0) ? scale : null;
         }
 
         private (bool success, Rectangle3d rectangle, Result result) GetDetailRectangle()
         {
-            Point3d[] rectanglePoints;
-            var rectangleResult = RhinoGet.GetRectangle(out rectanglePoints);
+            var rectangleResult = RhinoGet.GetRectangle(out Point3d[] rectanglePoints);
             
             if (rectangleResult != Result.Success)
                 return (false, Rectangle3d.Unset, rectangleResult);
@@ -118,7 +117,7 @@ namespace TelraVik
             var corner2 = new Point2d(rectangle.Corner(2).X, rectangle.Corner(2).Y);
             
             // Create detail view with top projection
-            var detail = layout.AddDetailView("Detail", corner1, corner2, Rhino.Display.DefinedViewportProjection.Top);
+            var detail = layout.AddDetailView("Detail", corner1, corner2, DefinedViewportProjection.Top);
             
             if (detail == null)
             {

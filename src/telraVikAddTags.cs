@@ -208,7 +208,7 @@ namespace TelraVik
             go.SetCommandPrompt(message);
             
             int yesOption = go.AddOption("Yes");
-            int noOption = go.AddOption("No");
+            go.AddOption("No");
             
             var res = go.Get();
             if (res != GetResult.Option)
@@ -435,14 +435,13 @@ namespace TelraVik
                         // Transform the longest edge alignment vector from model space to page space
                         
                         // Transform both the centroid and the alignment tip to page space
-                        var originPoint = volumetricCentroid;
                         // The direction is projected by mapping two points, the centroid and the
                         // centroid plus the unit edge vector, and taking their page difference.
                         // This follows the detail's view, so an edge seen end-on collapses to near
                         // zero and falls back to horizontal text.
                         var alignedTipPoint = volumetricCentroid + longestEdgeAlignment;
                         
-                        var transformedOrigin = TransformWorldToPageSpace(originPoint, activeDetail);
+                        var transformedOrigin = TransformWorldToPageSpace(volumetricCentroid, activeDetail);
                         var transformedTip = TransformWorldToPageSpace(alignedTipPoint, activeDetail);
                         
                         if (transformedOrigin.IsValid && transformedTip.IsValid)

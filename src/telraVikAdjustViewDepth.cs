@@ -39,9 +39,7 @@ namespace TelraVik
             }
 
             // Find the associated clipping plane
-            var clippingResult = ClippingPlaneService.FindClippingPlaneForView(doc, viewName);
-            var clippingPlane = clippingResult.Item1;
-            var currentSettings = clippingResult.Item2;
+            var (clippingPlane, currentSettings) = ClippingPlaneService.FindClippingPlaneForView(doc, viewName);
 
             if (clippingPlane == null)
             {
@@ -106,7 +104,7 @@ namespace TelraVik
             }
 
             // Pick from all named views
-            var dialog = new TelraVik.NamedViewPickerDialog(doc);
+            var dialog = new NamedViewPickerDialog(doc);
             string selectedView = dialog.ShowModal();
 
             if (string.IsNullOrWhiteSpace(selectedView))

@@ -124,10 +124,9 @@ namespace TelraVik.Services
         public static BoundingBox? GetDocumentBoundingBox(RhinoDoc doc)
         {
             // Calculate the union bounding box of all objects in the document
-            BoundingBox docBounds;
             // This includes every object in the table and does not filter out hidden or locked
             // objects.
-            bool hasBounds = RhinoObject.GetTightBoundingBox(doc.Objects, out docBounds);
+            bool hasBounds = RhinoObject.GetTightBoundingBox(doc.Objects, out BoundingBox docBounds);
             
             if (hasBounds && docBounds.IsValid)
             {

@@ -46,8 +46,7 @@ namespace TelraVik.Services
             // twice for "levels" returns the same layer.
             if (existingLayerIndex >= 0)
             {
-                var existingLayer = doc.Layers[existingLayerIndex];
-                return existingLayer;
+                return doc.Layers[existingLayerIndex];
             }
             
             // Create new layer
@@ -55,18 +54,13 @@ namespace TelraVik.Services
             newLayer.Name = layerName;
             newLayer.ParentLayerId = actualParent?.Id ?? Guid.Empty;
             
-           
-            
             var layerIndex = doc.Layers.Add(newLayer);
             // Layers.Add returns a negative index when the table rejects the layer, such as an
             // invalid name; the caller then gets null.
             if (layerIndex < 0)
                 return null;
             
-            var createdLayer = doc.Layers[layerIndex];
-          
-            
-            return createdLayer;
+            return doc.Layers[layerIndex];
         }
 
         /// <summary>
@@ -80,8 +74,7 @@ namespace TelraVik.Services
             // already has.
             if (existingIndex >= 0)
             {
-                var existingLayer = doc.Layers[existingIndex];
-                return existingLayer;
+                return doc.Layers[existingIndex];
             }
             
             // Create telraVik parent layer
@@ -93,8 +86,7 @@ namespace TelraVik.Services
             if (layerIndex < 0)
                 return null;
             
-            var createdLayer = doc.Layers[layerIndex];
-            return createdLayer;
+            return doc.Layers[layerIndex];
         }
 
         /// <summary>
@@ -129,8 +121,7 @@ namespace TelraVik.Services
             if (layerIndex < 0)
                 return null;
             
-            var createdLayer = doc.Layers[layerIndex];
-            return createdLayer;
+            return doc.Layers[layerIndex];
         }
 
         /// <summary>

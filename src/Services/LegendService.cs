@@ -41,7 +41,7 @@ namespace TelraVik.Services
                 // without adding an object.
                 if (legendEntries.Count == 0)
                 {
-                    Rhino.RhinoApp.WriteLine("No visible tagged objects found for legend creation.");
+                    RhinoApp.WriteLine("No visible tagged objects found for legend creation.");
                     return false;
                 }
 
@@ -53,18 +53,18 @@ namespace TelraVik.Services
 
                 if (legendTextId != Guid.Empty)
                 {
-                    Rhino.RhinoApp.WriteLine($"Created legend with {legendEntries.Count} entries.");
+                    RhinoApp.WriteLine($"Created legend with {legendEntries.Count} entries.");
                     return true;
                 }
                 else
                 {
-                    Rhino.RhinoApp.WriteLine("Failed to create legend text entity.");
+                    RhinoApp.WriteLine("Failed to create legend text entity.");
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                Rhino.RhinoApp.WriteLine($"Error creating legend: {ex.Message}");
+                RhinoApp.WriteLine($"Error creating legend: {ex.Message}");
                 return false;
             }
         }
@@ -108,12 +108,12 @@ namespace TelraVik.Services
                 
                 if (legendIdsToDelete.Count > 0)
                 {
-                    Rhino.RhinoApp.WriteLine($"Removed {legendIdsToDelete.Count} existing legend(s) for this detail.");
+                    RhinoApp.WriteLine($"Removed {legendIdsToDelete.Count} existing legend(s) for this detail.");
                 }
             }
             catch (Exception ex)
             {
-                Rhino.RhinoApp.WriteLine($"Warning: Error removing existing legend: {ex.Message}");
+                RhinoApp.WriteLine($"Warning: Error removing existing legend: {ex.Message}");
             }
         }
 
@@ -151,7 +151,7 @@ namespace TelraVik.Services
                 }
                 catch (Exception ex)
                 {
-                    Rhino.RhinoApp.WriteLine($"Warning: Error processing object for legend: {ex.Message}");
+                    RhinoApp.WriteLine($"Warning: Error processing object for legend: {ex.Message}");
                 }
             }
             
@@ -197,13 +197,13 @@ namespace TelraVik.Services
                 var textPlane = new Plane(new Point3d(0.01, 0, 0), Vector3d.XAxis, Vector3d.YAxis);
                 
                 // Create text entity
-                var textEntity = new Rhino.Geometry.TextEntity
+                var textEntity = new TextEntity
                 {
                     Plane = textPlane,
                     PlainText = legendText,
                     Font = new Rhino.DocObjects.Font("Arial"),
                     TextHeight = 0.002, // Small text height
-                    Justification = Rhino.Geometry.TextJustification.Left | Rhino.Geometry.TextJustification.Top
+                    Justification = TextJustification.Left | TextJustification.Top
                 };
                 
                 // Create attributes for the text entity
@@ -221,13 +221,11 @@ namespace TelraVik.Services
                 attributes.SetUserString("IsLegend", "true");
                 
                 // Add to document
-                var textId = doc.Objects.AddText(textEntity, attributes);
-                
-                return textId;
+                return doc.Objects.AddText(textEntity, attributes);
             }
             catch (Exception ex)
             {
-                Rhino.RhinoApp.WriteLine($"Error creating legend text entity: {ex.Message}");
+                RhinoApp.WriteLine($"Error creating legend text entity: {ex.Message}");
                 return Guid.Empty;
             }
         }

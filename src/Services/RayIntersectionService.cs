@@ -18,10 +18,10 @@ namespace TelraVik.Services
         /// <param name="geometry">The geometry to intersect with.</param>
         /// <param name="doc">The Rhino document (for tolerance values).</param>
         /// <returns>List of intersection points.</returns>
-        public static System.Collections.Generic.List<Point3d> GetRayGeometryIntersections(Ray3d ray, GeometryBase geometry, RhinoDoc doc)
+        public static List<Point3d> GetRayGeometryIntersections(Ray3d ray, GeometryBase geometry, RhinoDoc doc)
         {
             // Unsupported geometry types and failures return an empty list.
-            var intersectionPoints = new System.Collections.Generic.List<Point3d>();
+            var intersectionPoints = new List<Point3d>();
 
             try
             {

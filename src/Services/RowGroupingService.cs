@@ -17,10 +17,10 @@ namespace TelraVik.Services
         /// <param name="items">List of label items to group</param>
         /// <param name="tolerance">Tolerance for Y-coordinate comparison</param>
         /// <returns>List of rows, where each row is a list of labels in ascending Y order</returns>
-        public static System.Collections.Generic.List<System.Collections.Generic.List<LabelItem>> GroupByRow(System.Collections.Generic.List<LabelItem> items, double tolerance)
+        public static List<List<LabelItem>> GroupByRow(List<LabelItem> items, double tolerance)
         {
             // An empty input returns an empty list.
-            var rows = new System.Collections.Generic.List<System.Collections.Generic.List<LabelItem>>();
+            var rows = new List<List<LabelItem>>();
 
             // Sort items by ascending Y-coordinate
             var sortedItems = items.OrderBy(item => item.Anchor.Y).ToList();
@@ -32,7 +32,7 @@ namespace TelraVik.Services
 
                 if (row == null)
                 {
-                    row = new System.Collections.Generic.List<LabelItem>();
+                    row = new List<LabelItem>();
                     rows.Add(row);
                 }
 

@@ -17,13 +17,13 @@ namespace TelraVik.Services
         /// This cache is shared by all callers. An empty result is not treated as cached, so a
         /// failed load is retried on every call.
         /// </summary>
-        private static System.Collections.Generic.List<Curve>? _arrowCurves;
+        private static List<Curve>? _arrowCurves;
 
         /// <summary>
         /// Gets the arrow geometry curves from the embedded JSON.
         /// </summary>
         /// <returns>List of arrow curves centered at origin</returns>
-        public static System.Collections.Generic.IReadOnlyList<Curve> GetArrowCurves()
+        public static IReadOnlyList<Curve> GetArrowCurves()
         {
             if (_arrowCurves != null && _arrowCurves.Count > 0)
             {
@@ -37,7 +37,7 @@ namespace TelraVik.Services
                 {
                     // The cached list holds the parsed curve itself. Callers that transform it
                     // change the copy that later callers receive.
-                    _arrowCurves = new System.Collections.Generic.List<Curve> { curve };
+                    _arrowCurves = new List<Curve> { curve };
                     return _arrowCurves;
                 }
             }
@@ -47,7 +47,7 @@ namespace TelraVik.Services
             }
 
             // Fallback: return empty list if loading fails
-            _arrowCurves = new System.Collections.Generic.List<Curve>();
+            _arrowCurves = new List<Curve>();
             return _arrowCurves;
         }
 

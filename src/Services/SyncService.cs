@@ -327,7 +327,7 @@ namespace TelraVik.Services
                 var expectedPlane = CalculateExpectedSectionClippingPlane(sectionLineGeometry, sectionMetadata.IsFlipped);
 
                 // Compare current state
-                var currentPlane = ((PlaneSurface)clippingPlane.ClippingPlaneGeometry).Plane;
+                var currentPlane = clippingPlane.ClippingPlaneGeometry.Plane;
                 var deltaDistance = expectedPlane.Origin.DistanceTo(currentPlane.Origin);
                 var deltaNormal = Vector3d.VectorAngle(expectedPlane.Normal, currentPlane.Normal);
 
@@ -437,7 +437,7 @@ namespace TelraVik.Services
                 }
                 
                 // Calculate current clipping plane position
-                var currentPlane = ((Rhino.Geometry.PlaneSurface)clippingPlane.ClippingPlaneGeometry).Plane;
+                var currentPlane = clippingPlane.ClippingPlaneGeometry.Plane;
                 // Only the origin's Z is compared, so the plane is assumed horizontal and XY is
                 // left unchanged.
                 double currentClippingPlaneHeight = currentPlane.Origin.Z;
@@ -459,7 +459,7 @@ namespace TelraVik.Services
                 }
                 
                 // Create transform to move the clipping plane
-                var transform = Rhino.Geometry.Transform.Translation(0, 0, newClippingPlaneHeight - currentClippingPlaneHeight);
+                var transform = Transform.Translation(0, 0, newClippingPlaneHeight - currentClippingPlaneHeight);
                 
                 // Apply the transform
                 doc.Objects.Transform(clippingPlane, transform, true);
@@ -609,8 +609,7 @@ namespace TelraVik.Services
                         .FirstOrDefault(o => o.Name.Contains("SSL"));
                     if (sslLine?.Geometry is Curve sslCurve)
                     {
-                        var points = sslCurve.PointAtStart;
-                        return points.Z;
+                        return sslCurve.PointAtStart.Z;
                     }
                 }
                 else
@@ -619,8 +618,7 @@ namespace TelraVik.Services
                         .FirstOrDefault(o => o.Name.Contains("Ceiling"));
                     if (ceilingLine?.Geometry is Curve ceilingCurve)
                     {
-                        var points = ceilingCurve.PointAtStart;
-                        return points.Z;
+                        return ceilingCurve.PointAtStart.Z;
                     }
                 }
             }
@@ -638,7 +636,7 @@ namespace TelraVik.Services
         {
             // Clipping planes are excluded so only the drawn section line itself matches.
             return doc.Objects.FirstOrDefault(o =>
-                ((o is not ClippingPlaneObject)) &&
+                o is not ClippingPlaneObject &&
                 MetadataService.GetSectionLineMetadata(o) is { } metadata &&
                 string.Equals(metadata.SectionName, sectionName, StringComparison.Ordinal));
         }

@@ -27,12 +27,9 @@ namespace TelraVik.Services
 
                     // Extract direction vectors from the plane
                     Vector3d xAxis = textPlane.XAxis;
-                    // Y axis is projected but not used; orientation comes from X alone.
-                    Vector3d yAxis = textPlane.YAxis;
 
                     // Project onto XY plane (remove Z component) and normalize
                     xAxis = new Vector3d(xAxis.X, xAxis.Y, 0);
-                    yAxis = new Vector3d(yAxis.X, yAxis.Y, 0);
 
                     // Use X-axis as primary orientation (text baseline direction)
                     Vector3d alignmentVector = xAxis;

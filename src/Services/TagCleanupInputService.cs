@@ -24,7 +24,6 @@ namespace TelraVik.Services
                 // Show current values
                 double searchDist = options.SearchDistance * 1000; // Convert to mm for display
                 double minSpace = options.MinSpacing * 1000; // Convert to mm for display
-                double rowTol = options.RowTolerance;
 
                 // The getter is rebuilt each pass so option defaults reflect the values just
                 // changed.

@@ -117,14 +117,14 @@ namespace TelraVik.Services
             if (pageView == null)
             {
                 RhinoApp.WriteLine("This command must be run from a layout. Please activate a layout first.");
-                return new DetailSelectionResult { Success = false, Result = Rhino.Commands.Result.Failure };
+                return new DetailSelectionResult { Success = false, Result = Result.Failure };
             }
 
             var detailViews = pageView.GetDetailViews();
             if (detailViews.Length == 0)
             {
                 RhinoApp.WriteLine("No details found on the current layout.");
-                return new DetailSelectionResult { Success = false, Result = Rhino.Commands.Result.Failure };
+                return new DetailSelectionResult { Success = false, Result = Result.Failure };
             }
 
             // Build the list of selectable details
@@ -145,7 +145,7 @@ namespace TelraVik.Services
             // A null or empty return from the picker is treated as a cancel.
             if (string.IsNullOrEmpty(selectedDetailName))
             {
-                return new DetailSelectionResult { Success = false, Result = Rhino.Commands.Result.Cancel }; // User cancelled
+                return new DetailSelectionResult { Success = false, Result = Result.Cancel }; // User cancelled
             }
 
             // The match is exact and case-sensitive.
@@ -154,11 +154,11 @@ namespace TelraVik.Services
             if (selectedOption?.Detail == null)
             {
                 RhinoApp.WriteLine("Could not find selected detail: " + selectedDetailName);
-                return new DetailSelectionResult { Success = false, Result = Rhino.Commands.Result.Failure };
+                return new DetailSelectionResult { Success = false, Result = Result.Failure };
             }
 
             RhinoApp.WriteLine($"Selected detail: {selectedDetailName} on layout '{pageView.PageName}'");
-            return new DetailSelectionResult { Success = true, PageView = pageView, Detail = selectedOption.Detail, Result = Rhino.Commands.Result.Success };
+            return new DetailSelectionResult { Success = true, PageView = pageView, Detail = selectedOption.Detail, Result = Result.Success };
         }
 
         /// <summary>
