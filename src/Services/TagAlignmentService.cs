@@ -35,7 +35,7 @@ namespace TelraVik.Services
                     Vector3d alignmentVector = xAxis;
 
                     // Only normalize if the axis has meaningful length in XY plane
-                    if (alignmentVector.Length > 2.3283064365386963e-10)
+                    if (alignmentVector.Length > RhinoMath.ZeroTolerance)
                     {
                         alignmentVector.Unitize();
                         return alignmentVector;
