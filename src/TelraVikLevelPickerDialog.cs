@@ -85,7 +85,7 @@ namespace TelraVik
         /// <summary>
         /// Centres the dialog on the Rhino main window.
         /// </summary>
-        public TelraVikLevel ShowModal()
+        public new TelraVikLevel ShowModal()
         {
             return ShowModal(RhinoEtoApp.MainWindow);
         }

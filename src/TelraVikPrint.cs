@@ -68,7 +68,6 @@ namespace TelraVik
                 tempLayout.SetPageAsActive();
             }
 
-
             // Second PDF (shaded version)
             string shadedPath = Path.Combine(
                 Path.GetDirectoryName(savePath) ?? "",
@@ -80,9 +79,7 @@ namespace TelraVik
             if (!PrintLayoutToPdf(doc, tempLayout, shadedPath, blackAndWhite: false))
             {
                 RhinoApp.WriteLine("Failed to produce shaded PDF.");
- 
-               if (tempLayout != null)  tempLayout.Close();
-               
+                if (tempLayout != null) tempLayout.Close();
                 return Result.Failure;
             }
 
@@ -185,7 +182,6 @@ namespace TelraVik
                     (int)(pageHeightInches * dpi)
                 );
 
-
                 // Capture settings
                 var capture = new ViewCaptureSettings(layout, sizePx, dpi);
                 // Vector output keeps lines sharp, which the overlay depends on.
@@ -194,8 +190,6 @@ namespace TelraVik
 
                 pdfFile.AddPage(capture);
 
-     
- 
                 // Ensure directory exists
                 string dir = Path.GetDirectoryName(path);
                 if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
@@ -214,9 +208,6 @@ namespace TelraVik
                 return false;
             }
         }
-
- 
- 
 
         /// <summary>
         /// Counts a file as finished once it has a positive length that stays unchanged over two

@@ -141,12 +141,12 @@ namespace TelraVik
             // Find the "Technical" display mode
             var technicalMode = DisplayModeDescription.FindByName("Technical");
             
-                // If the "Technical" mode is not installed the detail keeps its default display
-                // mode instead of failing.
-                if (technicalMode != null)
-                {
-                    detail.Viewport.DisplayMode = technicalMode;
-                }
+            // If the "Technical" mode is not installed the detail keeps its default display
+            // mode instead of failing.
+            if (technicalMode != null)
+            {
+                detail.Viewport.DisplayMode = technicalMode;
+            }
             
             // Commit changes
             detail.CommitChanges();

@@ -151,7 +151,7 @@ namespace TelraVik.Services
                 // metadata-only correction still counts as an adjustment.
                 return new SyncResult
                 {
-                                        Type = "Label",
+                    Type = "Label",
                     Name = $"{level.Name} ({levelType})",
                     Success = true,
                     WasAdjusted = labelsUpdated > 0 || metadataUpdated,
@@ -466,7 +466,7 @@ namespace TelraVik.Services
 
                 return new SyncResult
                 {
-                                        Type = "Level",
+                    Type = "Level",
                     Name = $"{metadata.LevelName} ({metadata.LevelType})",
                     Success = true,
                     WasAdjusted = true,
