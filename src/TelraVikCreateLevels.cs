@@ -20,7 +20,7 @@ namespace TelraVik
 
     public class TelraVikCreateLevels : Command
     {
-        public TelraVikCreateLevels ()
+        public TelraVikCreateLevels()
         {
             Instance = this;
         }
@@ -31,7 +31,7 @@ namespace TelraVik
         /// <returns>The command name as it appears on the Rhino command line.</returns>
         public override string EnglishName => "telraVikCreatelevels";
 
-        protected override Result RunCommand (RhinoDoc doc, RunMode mode)
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             // Get number of levels
 
@@ -337,7 +337,7 @@ namespace TelraVik
 
         private List<TelraVikLevel> CreateLevelAndCeilingLines(RhinoDoc doc, TelraVikLevel[] levels, double levelLength,
             double startX, double startY, Rhino.DocObjects.Linetype lineType)
-       {
+        {
             // Get the parent levels layer that was already created by SetupLayerStructure
             int telraVikLevelsLayerIndex = doc.Layers.FindByFullPath("telraVik::levels", -1);
             Layer levelsParentLayer = null;
